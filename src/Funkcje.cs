@@ -1,4 +1,3 @@
-using ApiNexoDodatki.Model;
 using System;
 using System.IO;
 using System.Linq;

@@ -102,7 +102,7 @@ namespace Nexo_Import_Towarow_XLS
         /// Critical messages go to the file with a marker line, then to a tray balloon and e-mail.
         /// The nested calls for notification failures pass false, so they cannot recurse again.
         /// </summary>
-        public static void Zaloguj(string wiadomosc, bool czyKrytyczny = false, Exception? ex = null)
+        public static void Zaloguj(string wiadomosc, bool isCritical = false, Exception? ex = null)
         {
             SmtpSettings settings;
             string pelnaWiadomosc = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} | {wiadomosc}";
@@ -113,7 +113,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 pelnaWiadomosc += Environment.NewLine + "Szczegóły: " + ex.Message;
             }
-            if (czyKrytyczny)
+            if (isCritical)
             {
                 wiadomoscDoPowiadomien = $"!!! BŁĄD KRYTYCZNY !!! {Environment.NewLine}{pelnaWiadomosc}";
             }
@@ -139,7 +139,7 @@ namespace Nexo_Import_Towarow_XLS
             }
 
                     // 2. Działanie powiadomień w przypadku krytycznych błędów
-                    if (czyKrytyczny)
+                    if (isCritical)
                     {
                         try 
                         {

@@ -6,9 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Windows;
 using System.Xml.Serialization;
-using ApiZenrilor_Logi;
-using ApiNexoDodatki2;
-using InsERT.Moria.API;
 using InsERT.Moria.Asortymenty;
 using InsERT.Moria.CennikiICeny;
 using InsERT.Moria.Klienci;
@@ -17,7 +14,6 @@ using InsERT.Moria.ModelOrganizacyjny;
 using InsERT.Moria.Sfera;
 using InsERT.Mox.ObiektyBiznesowe;
 using InsERT.Mox.Product;
-using InsERT.Mox.Tools;
 using OfficeOpenXml;
 using WinForms = System.Windows.Forms;
 

@@ -1,5 +1,4 @@
 using InsERT.Mox.ObiektyBiznesowe;
-using InsERT.Moria.API;
 using InsERT.Moria.ModelDanych;
 using InsERT.Moria.Sfera;
 using InsERT.Moria.Asortymenty;
@@ -23,7 +22,7 @@ namespace Nexo_Import_Towarow_XLS
     /// <summary>
     /// Logika interakcji dla klasy MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : Window, IComponentConnector, IStyleConnector
+    public partial class MainWindow : Window
     {
 		/// <summary>
 		/// Runs on the background worker thread, so every message to the log goes through

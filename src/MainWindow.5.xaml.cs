@@ -248,13 +248,15 @@ namespace Nexo_Import_Towarow_XLS
                                 _notifyIcon?.ShowBalloonTip(3000, "Wystąpił błąd eksportu pliku Excel na serwer FTP", ex1.Message, ToolTipIcon.Error);
                             }
                         }
-                        // The FTP CSV upload is gated by the disk CSV flag, not an FTP one, and
-                        // reuses the connection built for the Excel upload; if that upload was
-                        // off, polaczenieFTP may still be null or hold an older connection.
-                        if (uiSettings.EksportDysk_Csv)
+                        if (uiSettings.EksportFTP_Csv)
                         {
                             try
                             {
+                                polaczenieFTP = new PolaczenieFTP(
+                                uiSettings.EksportFTP_Serwer,
+                                uiSettings.EksportFTP_Uzytkownik,
+                                uiSettings.EksportFTP_Haslo,
+                                uiSettings.EksportFTP_SSL);
                                 DodajLog(new WiadomoscLoga("Rozpoczęto wysyłanie pliku CSV na serwer FTP", ERodzajInfo.Sukces));
                                 if (!Directory.Exists(polaczenieFTP.PobierzKatalogTemp()))
                                 {

@@ -1,8 +1,5 @@
 using ApiNexoDodatki;
-using InsERT.Moria.API;
 using InsERT.Moria.ModelDanych;
-using InsERT.Moria.ModelUI;
-using InsERT.Moria.Rejestry;
 using InsERT.Moria.Sfera;
 using Microsoft.Win32;
 using OfficeOpenXml;
@@ -29,15 +26,6 @@ namespace Nexo_Import_Towarow_XLS
     {
         // ─── TRAY ───────────────────────────────────
         #region Tray
-        private bool WylaczFull = false;
-        private WinForms.NotifyIcon _notifyIcon = null;
-        [DllImport("user32.dll")] private static extern bool SetForegroundWindow(IntPtr hWnd);
-        [DllImport("user32.dll")] private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
-        public bool _isExiting = false;
-
-        private bool czyJestNowszaWersja;
-        private string nip;
-        public List<WybranyMagazyn> wybraneMagazyny = new();
 
         // ─── STANY MAGAZYNOW ────────────────────────
         private decimal WczytajStanMag(Asortyment tw, string mag)
@@ -93,7 +81,6 @@ namespace Nexo_Import_Towarow_XLS
 
 
         // ─── UI ─────────────────────────────────────
-        bool UI_Ladowanie = false; //Określa czy okno jest w trakcie ładowania, jeśli tak to event'y nie odpalają się
 
         #region Walidacje pól tekstowych
         /// <summary>
@@ -319,8 +306,6 @@ namespace Nexo_Import_Towarow_XLS
         public void WylaczApke() { WylaczFull = true; kreatorWindow_Closing(null, null); }
         public void PokazApke() { Show(); }
 
-        private UstawieniaUI uiSettings;
-        private PolaczenieFTP polaczenieFTP;
         private void dgvMagazyny_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
             if (!UI_Ladowanie) UI_ZapiszUstawienia();

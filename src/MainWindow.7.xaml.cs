@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Documents;
 
 
@@ -332,7 +333,10 @@ namespace Nexo_Import_Towarow_XLS
             groupBoxDaneTowarow = new GroupBox { Name = "groupBoxDaneTowarow", Header = "Dane towarów", Content = panelDaneTowarow };
 
             // Magazyny
-            dgvMagazyny = new DataGrid { Name = "dgvMagazyny", Height = 150 };
+            dgvMagazyny = new DataGrid { Name = "dgvMagazyny", Height = 150, AutoGenerateColumns = false, CanUserAddRows = false, CanUserDeleteRows = false };
+            dgvMagazyny.Columns.Add(new DataGridCheckBoxColumn { Header = "Wybrany", Binding = new Binding("Wybrany") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged } });
+            dgvMagazyny.Columns.Add(new DataGridTextColumn { Header = "Symbol", Binding = new Binding("Symbol"), IsReadOnly = true });
+            dgvMagazyny.Columns.Add(new DataGridTextColumn { Header = "Nazwa", Binding = new Binding("Nazwa"), IsReadOnly = true });
             dgvMagazyny.CellEditEnding += dgvMagazyny_CellEditEnding;
             checkBoxMagazynyPomniejszajORezerwacje = new CheckBox { Name = "checkBoxMagazynyPomniejszajORezerwacje", Content = "Pomniejszaj o rezerwacje" };
             checkBoxMagazynyPomniejszajORezerwacje.Checked += checkBoxMagazyny_CheckedChanged;
@@ -443,11 +447,12 @@ namespace Nexo_Import_Towarow_XLS
 
         /// <summary>
         /// Creates the small "..." button that opens settings for one column. All such buttons
-        /// share BtnUstawieniaKolumny_Click, which receives the clicked button as its sender.
+        /// share BtnUstawieniaKolumny_Click, which receives the clicked button as its sender and
+        /// reads the column's designator from its Tag: "btnTwSymbolUstawienia" gives "TwSymbol".
         /// </summary>
         private Button UtworzPrzyciskUstawien(string nazwa)
         {
-            var przycisk = new Button { Name = nazwa, Content = "...", Width = 24, Margin = new Thickness(4, 0, 0, 0) };
+            var przycisk = new Button { Name = nazwa, Tag = nazwa.Substring(3, nazwa.Length - "btnUstawienia".Length), Content = "...", Width = 24, Margin = new Thickness(4, 0, 0, 0) };
             przycisk.Click += BtnUstawieniaKolumny_Click;
             return przycisk;
         }

@@ -30,7 +30,7 @@ namespace Nexo_Import_Towarow_XLS
         // The NIP is compared without dashes, so "123-456-78-90" and "1234567890" are treated
         // alike.
         this.nip = this.nip.Replace("-", "");
-        if (!MainWindow.czyNipPoprawny(this.nip))
+        if (!this.czyNipPoprawny(this.nip))
         {
           MessageBox.Show("Podany NIP nie odpowiada numerowi NIP wybranego podmiotu w Subiekcie nexo. Sprawdź poprawność numeru NIP. \n\nAby skorzystaj z wersji demonstracyjnej wpisz \"demo\" w pola NIP i Klucz.", "Błąd", MessageBoxButton.OK, MessageBoxImage.Hand);
           Environment.Exit(0);
