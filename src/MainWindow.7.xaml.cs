@@ -333,10 +333,10 @@ namespace Nexo_Import_Towarow_XLS
             groupBoxDaneTowarow = new GroupBox { Name = "groupBoxDaneTowarow", Header = "Dane towarów", Content = panelDaneTowarow };
 
             // Magazyny
-            dgvMagazyny = new DataGrid { Name = "dgvMagazyny", Height = 150, AutoGenerateColumns = false, CanUserAddRows = false, CanUserDeleteRows = false };
+            dgvMagazyny = new DataGrid { Name = "dgvMagazyny", Height = 150, CanUserAddRows = false, CanUserDeleteRows = false };
             dgvMagazyny.Columns.Add(new DataGridCheckBoxColumn { Header = "Wybrany", Binding = new Binding("Wybrany") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged } });
-            dgvMagazyny.Columns.Add(new DataGridTextColumn { Header = "Symbol", Binding = new Binding("Symbol"), IsReadOnly = true });
-            dgvMagazyny.Columns.Add(new DataGridTextColumn { Header = "Nazwa", Binding = new Binding("Nazwa"), IsReadOnly = true });
+            dgvMagazyny.Columns.Add(new DataGridTextColumn { Header = "Symbol", Binding = new Binding("Symbol") { Mode = BindingMode.OneWay }, IsReadOnly = true });
+            dgvMagazyny.Columns.Add(new DataGridTextColumn { Header = "Nazwa", Binding = new Binding("Nazwa") { Mode = BindingMode.OneWay }, IsReadOnly = true });
             dgvMagazyny.CellEditEnding += dgvMagazyny_CellEditEnding;
             checkBoxMagazynyPomniejszajORezerwacje = new CheckBox { Name = "checkBoxMagazynyPomniejszajORezerwacje", Content = "Pomniejszaj o rezerwacje" };
             checkBoxMagazynyPomniejszajORezerwacje.Checked += checkBoxMagazyny_CheckedChanged;
