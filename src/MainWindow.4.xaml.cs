@@ -212,9 +212,10 @@ namespace Nexo_Import_Towarow_XLS
 				// one column to the left of it.
 				excelWorksheet.Cells[globalWiersz, num6].Value = DateTime.Now.ToString();
 				Asortyment asortyment = null;
-				// flag means a spreadsheet output is wanted and flag2 means an XML output is
-				// wanted. Each field is written only to the outputs that are switched on.
-				bool flag = uiSettings.EksportDysk_Excel || uiSettings.EksportFTP_Excel;
+				// flag means a sheet output (Excel or CSV, both built from the sheet) is wanted and
+				// flag2 means an XML output is wanted. Each field is written only to the outputs
+				// that are switched on.
+				bool flag = uiSettings.EksportDysk_Excel || uiSettings.EksportFTP_Excel || uiSettings.EksportDysk_Csv || uiSettings.EksportFTP_Csv;
 				bool flag2 = uiSettings.EksportDysk_Xml || uiSettings.EksportFTP_Xml;
 				for (int i = 0; i < idsTw.Count; i++)
 				{

@@ -135,7 +135,7 @@ namespace Nexo_Import_Towarow_XLS
                                     csvWriter.WriteLine(csvLine);
 
                                     // Dane
-                                    for (int wiersz = 0; wiersz < globalWiersz - 1; wiersz++)
+                                    for (int wiersz = 0; wiersz < globalWiersz - 2; wiersz++)
                                     {
                                         csvLine = "";
                                         for (int col = 0; col < kolumnaRow; col++)
@@ -285,7 +285,7 @@ namespace Nexo_Import_Towarow_XLS
                                         }
                                         csvWriter.WriteLine(csvLine);
 
-                                        for (int wiersz = 0; wiersz < globalWiersz - 1; wiersz++)
+                                        for (int wiersz = 0; wiersz < globalWiersz - 2; wiersz++)
                                         {
                                             csvLine = "";
                                             for (int col = 0; col < kolumnaRow; col++)
