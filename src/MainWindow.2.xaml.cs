@@ -190,7 +190,8 @@ namespace Nexo_Import_Towarow_XLS
         /// Closing only hides the window to the tray while background work is enabled. A real exit
         /// closes the Sfera connection before disposing it, saves the settings, and removes the
         /// tray icon so no ghost icon stays behind. Environment.Exit follows Shutdown to end the
-        /// process even if other foreground threads are still alive.
+        /// process even if other foreground threads are still alive, with the exit code set so far
+        /// (0, or -1 after a failed batch start).
         /// </summary>
         private void kreatorWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -223,7 +224,7 @@ namespace Nexo_Import_Towarow_XLS
                 }
 
                 try { System.Windows.Application.Current.Shutdown(); } catch { }
-                try { Environment.Exit(0); } catch { }
+                try { Environment.Exit(Environment.ExitCode); } catch { }
             }
         }
 

@@ -302,6 +302,9 @@ public partial class MainWindow : Window
 
         try
         {
+            // As in UI_WczytajUstawienia, UI_Ladowanie is set while the controls are filled, so
+            // their change handlers do not copy the old screen over the loaded profile.
+            UI_Ladowanie = true;
             // The profile is cloned instead of assigned, so later edits in the UI do not change
             // the stored profile until it is saved again.
             uiSettings = KlonujUstawienia<UstawieniaUI>(wybranyProfil);
@@ -320,6 +323,16 @@ public partial class MainWindow : Window
             {
                 MessageBox.Show(loadProfileError, "Błąd ładowania", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+        finally
+        {
+            // Then the timer is armed or stopped from the restored checkbox, which also saves
+            // the loaded settings to ui.xml.
+            UI_Ladowanie = false;
+            if (checkBoxTimer.IsChecked.GetValueOrDefault())
+                checkBoxTimer_Checked(null, null);
+            else
+                checkBoxTimer_Unchecked(null, null);
         }
     }
 

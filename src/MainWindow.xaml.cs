@@ -173,9 +173,11 @@ namespace Nexo_Import_Towarow_XLS
       catch (Exception ex)
       {
         LogManager.Zaloguj("Błąd krytyczny przy starcie z profilu wsadowego '" + this._batchProfileName + "': " + ex.Message, false, null);
-        // The exit flag is set before shutting down with code -1 so a batch failure reports a
-        // non-zero exit code to whatever started the program.
+        // The exit flag is set before shutting down with code -1, and the process's exit code
+        // (which kreatorWindow_Closing passes to Environment.Exit) is set to -1, so a batch
+        // failure reports a non-zero exit code to whatever started the program.
         this._isExiting = true;
+        Environment.ExitCode = -1;
         System.Windows.Application.Current.Shutdown(-1);
       }
     }
