@@ -57,6 +57,11 @@ namespace InsERT.Moria.Klienci
     public interface IMojaFirma : IObiektBiznesowy<Podmiot>
     {
     }
+
+    public class MojaFirma : IMojaFirma
+    {
+        public Podmiot Dane { get; set; }
+    }
 }
 
 namespace InsERT.Moria.PolaWlasne
@@ -69,5 +74,10 @@ namespace InsERT.Moria.PolaWlasne
     public interface IProstePoleWlasne
     {
         string NazwaPola { get; }
+    }
+
+    public class ProstePoleWlasne : IProstePoleWlasne
+    {
+        public string NazwaPola { get; set; }
     }
 }

@@ -1,8 +1,10 @@
 // Zastępnik (stand-in) Sfery InsERT (API Subiekta nexo PRO): program-host, którego tu nie ma.
-// Zawiera tylko typy i członków wywoływanych przez program; dane trzyma w pamięci, a że nic ich
-// nie wczytuje, słowniki i kartoteki są puste.
+// Zawiera tylko typy i członków wywoływanych przez program; dane podmiotu wczytuje przy otwarciu
+// uchwytu z pliku DaneSfery.xml obok programu (bez pliku słowniki i kartoteki są puste).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 using InsERT.Moria.Asortymenty;
 using InsERT.Moria.CennikiICeny;
 using InsERT.Moria.Klienci;
@@ -61,11 +63,17 @@ namespace InsERT.Moria.Sfera
     public class Uchwyt : IDisposable
     {
         private readonly SqlConnection polaczenie;
-        private readonly ObiektySfery obiekty = new ObiektySfery();
+        private readonly ObiektySfery obiekty;
 
         internal Uchwyt(DanePolaczenia dane)
         {
             polaczenie = new SqlConnection(dane.ParametrySql.ConnectionString);
+            var daneSfery = new DaneSfery();
+            string plik = Path.Combine(AppContext.BaseDirectory, "DaneSfery.xml");
+            if (File.Exists(plik))
+                using (var strumien = File.OpenRead(plik))
+                    daneSfery = (DaneSfery)new XmlSerializer(typeof(DaneSfery)).Deserialize(strumien);
+            obiekty = new ObiektySfery(daneSfery);
         }
 
         public bool SprawdzHaslo(string login, string haslo)
@@ -95,17 +103,42 @@ namespace InsERT.Moria.Sfera
     }
 
     /// <summary>
-    /// Menedżery obiektów Sfery nad danymi trzymanymi w pamięci.
+    /// Dane podmiotu w pliku DaneSfery.xml: korzeń pliku, czytany przez XmlSerializer.
+    /// </summary>
+    public class DaneSfery
+    {
+        public MojaFirma MojaFirma { get; set; }
+        public List<Magazyn> Magazyny { get; set; } = new List<Magazyn>();
+        public List<Cennik> Cenniki { get; set; } = new List<Cennik>();
+        public List<GrupaAsortymentu> Grupy { get; set; } = new List<GrupaAsortymentu>();
+        public List<CechaAsortymentu> Cechy { get; set; } = new List<CechaAsortymentu>();
+        public List<ProstePoleWlasne> PolaWlasne { get; set; } = new List<ProstePoleWlasne>();
+        public List<Asortyment> Asortymenty { get; set; } = new List<Asortyment>();
+    }
+
+    /// <summary>
+    /// Menedżery obiektów Sfery nad danymi wczytanymi z pliku.
     /// </summary>
     internal class ObiektySfery : IAsortymenty, ICechyAsortymentu, IGrupyAsortymentu, ICenniki, IMagazyny, IPodmioty, IPolaWlasnePodstawowe
     {
-        private readonly DaneObiektow<Asortyment> asortymenty = new DaneObiektow<Asortyment>();
-        private readonly DaneObiektow<CechaAsortymentu> cechy = new DaneObiektow<CechaAsortymentu>();
-        private readonly DaneObiektow<GrupaAsortymentu> grupy = new DaneObiektow<GrupaAsortymentu>();
-        private readonly DaneObiektow<Cennik> cenniki = new DaneObiektow<Cennik>();
-        private readonly DaneObiektow<Magazyn> magazyny = new DaneObiektow<Magazyn>();
-        private readonly List<IProstePoleWlasne> polaWlasne = new List<IProstePoleWlasne>();
-        private IMojaFirma mojaFirma = null;
+        private readonly DaneObiektow<Asortyment> asortymenty;
+        private readonly DaneObiektow<CechaAsortymentu> cechy;
+        private readonly DaneObiektow<GrupaAsortymentu> grupy;
+        private readonly DaneObiektow<Cennik> cenniki;
+        private readonly DaneObiektow<Magazyn> magazyny;
+        private readonly List<ProstePoleWlasne> polaWlasne;
+        private readonly IMojaFirma mojaFirma;
+
+        internal ObiektySfery(DaneSfery dane)
+        {
+            asortymenty = new DaneObiektow<Asortyment>(dane.Asortymenty);
+            cechy = new DaneObiektow<CechaAsortymentu>(dane.Cechy);
+            grupy = new DaneObiektow<GrupaAsortymentu>(dane.Grupy);
+            cenniki = new DaneObiektow<Cennik>(dane.Cenniki);
+            magazyny = new DaneObiektow<Magazyn>(dane.Magazyny);
+            polaWlasne = dane.PolaWlasne;
+            mojaFirma = dane.MojaFirma;
+        }
 
         DaneObiektow<Asortyment> IAsortymenty.Dane => asortymenty;
         DaneObiektow<CechaAsortymentu> ICechyAsortymentu.Dane => cechy;
@@ -126,7 +159,12 @@ namespace InsERT.Moria.Sfera
 
     public class DaneObiektow<T>
     {
-        private readonly List<T> rekordy = new List<T>();
+        private readonly List<T> rekordy;
+
+        internal DaneObiektow(List<T> rekordy)
+        {
+            this.rekordy = rekordy;
+        }
 
         public IEnumerable<T> Wszystkie()
         {
