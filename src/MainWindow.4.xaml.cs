@@ -573,15 +573,17 @@ namespace Nexo_Import_Towarow_XLS
 						{
 							if (uiSettings.TwJm)
 							{
+								// There is no null check here. A missing unit of measure ends in
+								// the catch, which logs the error and skips the column. The value
+								// is read before its cell is taken, so the column is counted once.
+								string jm = asortyment.PodstawowaJednostkaMiaryAsortymentu.JednostkaMiary.Symbol;
 								if (flag)
 								{
-									// There is no null check here. A missing unit of measure ends
-									// in the catch, which logs the error and skips the column.
-									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PodstawowaJednostkaMiaryAsortymentu.JednostkaMiary.Symbol, uiSettings.TwJm_Ustawienia);
+									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], jm, uiSettings.TwJm_Ustawienia);
 								}
 								if (flag2)
 								{
-									produkt.Jm = asortyment.PodstawowaJednostkaMiaryAsortymentu.JednostkaMiary.Symbol;
+									produkt.Jm = jm;
 								}
 							}
 						}
@@ -594,13 +596,14 @@ namespace Nexo_Import_Towarow_XLS
 						{
 							if (uiSettings.TwStawkaVAT)
 							{
+								string stawkaVat = asortyment.StawkaVatSprzedaz.Symbol;
 								if (flag)
 								{
-									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.StawkaVatSprzedaz.Symbol, uiSettings.TwStawkaVAT_Ustawienia);
+									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], stawkaVat, uiSettings.TwStawkaVAT_Ustawienia);
 								}
 								if (flag2)
 								{
-									produkt.StawkaVAT = asortyment.StawkaVatSprzedaz.Symbol;
+									produkt.StawkaVAT = stawkaVat;
 								}
 							}
 						}
@@ -632,15 +635,16 @@ namespace Nexo_Import_Towarow_XLS
 						{
 							if (uiSettings.TwMasa)
 							{
+								decimal? masa = asortyment.PodstawowaJednostkaMiaryAsortymentu.Masa;
 								if (flag)
 								{
 									// Weight and volume go to the cell as they are, but to XML as
 									// text. A null value gives a null string in the XML.
-									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PodstawowaJednostkaMiaryAsortymentu.Masa, uiSettings.TwMasa_Ustawienia);
+									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], masa, uiSettings.TwMasa_Ustawienia);
 								}
 								if (flag2)
 								{
-									produkt.Masa = asortyment.PodstawowaJednostkaMiaryAsortymentu.Masa?.ToString();
+									produkt.Masa = masa?.ToString();
 								}
 							}
 						}
@@ -653,13 +657,14 @@ namespace Nexo_Import_Towarow_XLS
 						{
 							if (uiSettings.TwObjetosc)
 							{
+								decimal? objetosc = asortyment.PodstawowaJednostkaMiaryAsortymentu.Objetosc;
 								if (flag)
 								{
-									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PodstawowaJednostkaMiaryAsortymentu.Objetosc, uiSettings.TwObjetosc_Ustawienia);
+									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], objetosc, uiSettings.TwObjetosc_Ustawienia);
 								}
 								if (flag2)
 								{
-									produkt.Objetosc = asortyment.PodstawowaJednostkaMiaryAsortymentu.Objetosc?.ToString();
+									produkt.Objetosc = objetosc?.ToString();
 								}
 							}
 						}
@@ -746,6 +751,7 @@ namespace Nexo_Import_Towarow_XLS
 						catch (Exception ex17)
 						{
 							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny 1 kartoteki \"" + asortyment.Symbol + "\": " + ex17.Message, ERodzajInfo.Blad));
+							kolumnaRow += uiSettings.TwCenyBrutto ? 2 : 1;
 						}
 						try
 						{
@@ -799,6 +805,7 @@ namespace Nexo_Import_Towarow_XLS
 						catch (Exception ex18)
 						{
 							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny 2 kartoteki \"" + asortyment.Symbol + "\": " + ex18.Message, ERodzajInfo.Blad));
+							kolumnaRow += uiSettings.TwCenyBrutto ? 2 : 1;
 						}
 						if (uiSettings.TwPole1)
 						{
