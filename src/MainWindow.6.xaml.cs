@@ -281,8 +281,9 @@ namespace Nexo_Import_Towarow_XLS
         {
             // At least one file format must stay selected; unchecking the last one re-checks
             // Excel. Setting IsChecked here raises the Checked event, not Unchecked, so this
-            // handler is not re-entered.
-            if (checkBoxDyskFormatExcel.IsChecked == false && checkBoxDyskFormatCsv.IsChecked == false && checkBoxDyskFormatXml.IsChecked == false)
+            // handler is not re-entered. While settings or a profile fill the controls (UI_Ladowanie)
+            // the boxes may pass through "none ticked", so they are left alone.
+            if (!UI_Ladowanie && checkBoxDyskFormatExcel.IsChecked == false && checkBoxDyskFormatCsv.IsChecked == false && checkBoxDyskFormatXml.IsChecked == false)
             {
                 MessageBox.Show("Wszystkie formaty nie mogą być odznaczone.", "Należy zaznaczyć chociaż jeden format", MessageBoxButton.OK, MessageBoxImage.Warning);
                 checkBoxDyskFormatExcel.IsChecked = true;
@@ -290,7 +291,7 @@ namespace Nexo_Import_Towarow_XLS
         }
         private void checkBoxFtpFormatPliku_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (checkBoxFtpFormatExcel.IsChecked == false && checkBoxFtpFormatCsv.IsChecked == false && checkBoxFtpFormatXml.IsChecked == false)
+            if (!UI_Ladowanie && checkBoxFtpFormatExcel.IsChecked == false && checkBoxFtpFormatCsv.IsChecked == false && checkBoxFtpFormatXml.IsChecked == false)
             {
                 MessageBox.Show("Wszystkie formaty nie mogą być odznaczone.", "Należy zaznaczyć chociaż jeden format", MessageBoxButton.OK, MessageBoxImage.Warning);
                 checkBoxFtpFormatExcel.IsChecked = true;
