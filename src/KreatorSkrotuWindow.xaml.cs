@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -131,6 +132,33 @@ namespace Nexo_Import_Towarow_XLS
             }
         }
 
+        // Ujmuje wartość w cudzysłów wg reguł wiersza poleceń Windows: cudzysłów w wartości
+        // poprzedza \, a ukośniki przed nim i na końcu wartości są podwajane
+        private static string Cytuj(string wartosc)
+        {
+            string cytowana = Regex.Replace(wartosc ?? "", @"(\\*)""", @"$1$1\""");
+            return "\"" + Regex.Replace(cytowana, @"(\\+)\z", "$1$1") + "\"";
+        }
+
+        // Linia pliku .bat: % jest podwajany, a znaki specjalne cmd poza cudzysłowem poprzedza ^,
+        // bo cudzysłów z wartości (\") cmd liczy jak każdy inny
+        private static string DlaPlikuBat(string polecenie)
+        {
+            StringBuilder sb = new StringBuilder();
+            bool wCudzyslowie = false;
+            foreach (char znak in polecenie)
+            {
+                if (znak == '"')
+                    wCudzyslowie = !wCudzyslowie;
+                else if (znak == '%')
+                    sb.Append('%');
+                else if (!wCudzyslowie && "&|<>^()".IndexOf(znak) >= 0)
+                    sb.Append('^');
+                sb.Append(znak);
+            }
+            return sb.ToString();
+        }
+
         // Wlasciwa metoda odświeżająca polecenie
         private void UpdateCommand()
         {
@@ -176,20 +204,20 @@ namespace Nexo_Import_Towarow_XLS
 
             StringBuilder sb = new StringBuilder();
             sb.Append($"\"{sciezkaDoPliku}\" ");
-            sb.Append($"-serwer \"{serwer}\" ");
-            sb.Append($"-baza \"{baza}\" ");
-            sb.Append($"-login \"{loginNexo}\" ");
+            sb.Append($"-serwer {Cytuj(serwer)} ");
+            sb.Append($"-baza {Cytuj(baza)} ");
+            sb.Append($"-login {Cytuj(loginNexo)} ");
 
             if (szyfrujHasla)
             {
                 sb.Append($"-enc ");
                 string haslo = Encrypt(hasloNexo);
 
-                sb.Append($"-haslo \"{haslo}\" ");
+                sb.Append($"-haslo {Cytuj(haslo)} ");
             }
             else
             {
-                sb.Append($"-haslo \"{hasloNexo}\" ");
+                sb.Append($"-haslo {Cytuj(hasloNexo)} ");
             }
 
             if (autoryzacjaWindows)
@@ -198,22 +226,22 @@ namespace Nexo_Import_Towarow_XLS
             }
             else
             {
-                sb.Append($"-sqluser \"{sqlUser}\" ");
+                sb.Append($"-sqluser {Cytuj(sqlUser)} ");
                 if (szyfrujHasla)
                 {
                     string sqlPassEncrypted = Encrypt(sqlPass);
-                    sb.Append($"-sqlpass \"{sqlPassEncrypted}\" ");
+                    sb.Append($"-sqlpass {Cytuj(sqlPassEncrypted)} ");
                 }
                 else
                 {
-                    sb.Append($"-sqlpass \"{sqlPass}\" ");
+                    sb.Append($"-sqlpass {Cytuj(sqlPass)} ");
                 }
             }
 
-            sb.Append($"-nip \"{nip}\" ");
-            sb.Append($"-klucz \"{klucz}\" ");
-            sb.Append($"-profil \"{nazwaProfilu}\" ");
-            sb.Append($"-akcja \"{akcja}\"");
+            sb.Append($"-nip {Cytuj(nip)} ");
+            sb.Append($"-klucz {Cytuj(klucz)} ");
+            sb.Append($"-profil {Cytuj(nazwaProfilu)} ");
+            sb.Append($"-akcja {Cytuj(akcja)}");
 
             if (txtPolecenie != null)
             {
@@ -317,7 +345,7 @@ namespace Nexo_Import_Towarow_XLS
                 sb.AppendLine("@echo off");
                 sb.AppendLine("chcp 65001 >nul");
                 sb.AppendLine("echo Uruchamiam proces Eksportu...");
-                sb.AppendLine(polecenie);
+                sb.AppendLine(DlaPlikuBat(polecenie));
                 sb.AppendLine("echo.");
                 sb.AppendLine("echo Operacja zakonczona.");
 

@@ -43,11 +43,15 @@ namespace Nexo_Import_Towarow_XLS
         }
 
         /// <summary>
-        /// Runs even when DoWork caught an exception, so the success message is shown after a
-        /// failed copy as well.
+        /// After a failed copy DoWork has already shown the error, so the window only closes.
         /// </summary>
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                Close();
+                return;
+            }
             // Refresh pumps a render pass so the label changes appear before the modal message box
             // blocks.
             KomunikatLabel.Refresh();
@@ -68,6 +72,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 // This runs on the worker thread, so the box is not owned by this window.
                 MessageBox.Show("Nie można dostosować, ponieważ: \n\n" + ex.Message, "Błąd", MessageBoxButton.OK, MessageBoxImage.Warning);
+                throw;
             }
         }
 

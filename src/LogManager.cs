@@ -112,6 +112,7 @@ namespace Nexo_Import_Towarow_XLS
             if (ex != null)
             {
                 pelnaWiadomosc += Environment.NewLine + "Szczegóły: " + ex.Message;
+                wiadomoscDoPowiadomien += Environment.NewLine + "Szczegóły: " + ex.Message;
             }
             if (isCritical)
             {
@@ -253,7 +254,10 @@ namespace Nexo_Import_Towarow_XLS
                             
                             if (_notifyIcon != null)
                             {
+                                // The icon loaded from the resource is freed with the tray icon.
+                                System.Drawing.Icon? ikona = _notifyIcon.Icon;
                                 _notifyIcon.Dispose();
+                                ikona?.Dispose();
                                 _notifyIcon = null;
                             }
                         };

@@ -23,16 +23,17 @@ namespace Nexo_Import_Towarow_XLS
     {
         /// <summary>
         /// Reads every control into uiSettings and writes the whole object as XML, replacing the
-        /// old file. Any failure, including a non-numeric minutes box or a price combo with nothing
-        /// selected (the int cast throws), is swallowed. Fields after the failing one then keep
-        /// their old values, and nothing is written to disk.
+        /// old file. A minutes box that is not a number and a price combo with nothing selected
+        /// keep their saved values, like a feature or group with nothing selected. A failure to
+        /// write the file is swallowed.
         /// </summary>
         private void UI_ZapiszUstawienia()
         {
             try
             {
                 uiSettings.UruchamiajEksportAutomatycznie = checkBoxTimer.IsChecked.Value;
-                uiSettings.UruchamiajEksportAutomatycznie_Minuty = int.Parse(numericUpDownAutoImport.Text);
+                if (int.TryParse(numericUpDownAutoImport.Text, out int minuty))
+                    uiSettings.UruchamiajEksportAutomatycznie_Minuty = minuty;
                 uiSettings.PracujWTlePoWylaczeniu = checkBoxPracujWTlePoWylaczeniu.IsChecked.Value;
                 uiSettings.NieNadpisujPlikow = checkBoxNieNadpisuj.IsChecked.Value;
                 uiSettings.NieEksportujZerowych = checkBoxNieEksportujZerowych.IsChecked.Value;
@@ -79,9 +80,11 @@ namespace Nexo_Import_Towarow_XLS
 
                 uiSettings.TwCenaKartotekowa = checkBoxTwCenaEwidencyjna.IsChecked.Value;
                 uiSettings.TwCena1 = checkBoxTwCena1.IsChecked.Value;
-                uiSettings.TwCena1_Id = (int)comboBoxTwCena1.SelectedValue;
+                if (comboBoxTwCena1.SelectedValue is int cena1Id)
+                    uiSettings.TwCena1_Id = cena1Id;
                 uiSettings.TwCena2 = checkBoxTwCena2.IsChecked.Value;
-                uiSettings.TwCena2_Id = (int)comboBoxTwCena2.SelectedValue;
+                if (comboBoxTwCena2.SelectedValue is int cena2Id)
+                    uiSettings.TwCena2_Id = cena2Id;
                 uiSettings.TwCenyBrutto = checkBoxTwCenyBrutto.IsChecked.Value;
 
                 uiSettings.TwPole1 = checkBoxTwPole1.IsChecked.Value;
@@ -161,10 +164,14 @@ namespace Nexo_Import_Towarow_XLS
             }
             catch
             {
-                var host = Dns.GetHostEntry(Dns.GetHostName());
-                var wifiAddress = host.AddressList.Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).FirstOrDefault();
-                if (wifiAddress != null)
-                    ip = wifiAddress.ToString();
+                try
+                {
+                    var host = Dns.GetHostEntry(Dns.GetHostName());
+                    var wifiAddress = host.AddressList.Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).FirstOrDefault();
+                    if (wifiAddress != null)
+                        ip = wifiAddress.ToString();
+                }
+                catch { }
             }
             try
             {
@@ -268,13 +275,19 @@ namespace Nexo_Import_Towarow_XLS
             }
 
             if (!sfera.SprawdzHaslo(login, loginPass))
+            {
+                sfera.Dispose();
                 throw new ArgumentException("Nieprawidłowa nazwa lub hasło użytkownika.");
+            }
 
             if (loginPass == "")
                 loginPass = null;
 
             if (!sfera.ZalogujOperatora(login, loginPass))
+            {
+                sfera.Dispose();
                 throw new ArgumentException($"Nie udało się zalogować mimo poprawnego hasła.\n\nByć może przekroczono liczbę stanowisk.");
+            }
 
             return sfera;
         }

@@ -125,11 +125,12 @@ namespace Nexo_Import_Towarow_XLS
                                     // Nagłówki
                                     string csvLine = "";
                                     // Header row: worksheet cells are 1-based, so column index col
-                                    // maps to cell col + 1; every value is wrapped in quotes and
-                                    // joined with semicolons, e.g. three columns give "A";"B";"C".
+                                    // maps to cell col + 1; every value is wrapped in quotes, with a
+                                    // quote inside it doubled, and joined with semicolons, e.g. three
+                                    // columns give "A";"B";"C".
                                     for (int col = 0; col < kolumnaRow; col++)
                                     {
-                                        csvLine += "\"" + worksheet.Cells[1, col + 1].Value + "\"";
+                                        csvLine += "\"" + worksheet.Cells[1, col + 1].Value?.ToString().Replace("\"", "\"\"") + "\"";
                                         if (col < kolumnaRow - 1) csvLine += ";";
                                     }
                                     csvWriter.WriteLine(csvLine);
@@ -140,7 +141,7 @@ namespace Nexo_Import_Towarow_XLS
                                         csvLine = "";
                                         for (int col = 0; col < kolumnaRow; col++)
                                         {
-                                            csvLine += "\"" + worksheet.Cells[wiersz + 2, col + 1].Value + "\"";
+                                            csvLine += "\"" + worksheet.Cells[wiersz + 2, col + 1].Value?.ToString().Replace("\"", "\"\"") + "\"";
                                             if (col < kolumnaRow - 1) csvLine += ";";
                                         }
                                         csvWriter.WriteLine(csvLine);
@@ -280,7 +281,7 @@ namespace Nexo_Import_Towarow_XLS
                                             // Unlike the disk branch, this header calls ToString()
                                             // on each cell value, so an empty header cell throws
                                             // here and the CSV upload is logged as failed.
-                                            csvLine += "\"" + worksheet.Cells[1, col + 1].Value.ToString() + "\"";
+                                            csvLine += "\"" + worksheet.Cells[1, col + 1].Value.ToString().Replace("\"", "\"\"") + "\"";
                                             if (col < kolumnaRow - 1) csvLine += ";";
                                         }
                                         csvWriter.WriteLine(csvLine);
@@ -290,7 +291,7 @@ namespace Nexo_Import_Towarow_XLS
                                             csvLine = "";
                                             for (int col = 0; col < kolumnaRow; col++)
                                             {
-                                                csvLine += "\"" + worksheet.Cells[wiersz + 2, col + 1].Value + "\"";
+                                                csvLine += "\"" + worksheet.Cells[wiersz + 2, col + 1].Value?.ToString().Replace("\"", "\"\"") + "\"";
                                                 if (col < kolumnaRow - 1) csvLine += ";";
                                             }
                                             csvWriter.WriteLine(csvLine);

@@ -465,15 +465,14 @@ public partial class MainWindow : Window
         backgroundWorker1.WorkerSupportsCancellation = true;
         timer1.Elapsed += timer1_Tick;
 
-        // Version strings are compared as integers after removing the dots. For example, "1.2.10"
-        // becomes 1210 and "1.3.1" becomes 131, so segments of different widths can compare the
-        // wrong way round. A parse error is swallowed and leaves the label in its default colour.
+        // Version strings are compared part by part, so "1.2.10" is older than "1.3.1". A parse
+        // error is swallowed and leaves the label in its default colour.
         if (UstawieniaGlobalne.InfoOWersji != null && UstawieniaGlobalne.InfoOWersji[0] != null)
         {
             try
             {
-                int jestWersja = int.Parse(UstawieniaGlobalne.Wersja.Replace(".", ""));
-                int serwerWersja = int.Parse(UstawieniaGlobalne.InfoOWersji[0].Replace(".", ""));
+                Version jestWersja = Version.Parse(UstawieniaGlobalne.Wersja);
+                Version serwerWersja = Version.Parse(UstawieniaGlobalne.InfoOWersji[0]);
                 if (serwerWersja == jestWersja)
                 {
                     labelWersja.Foreground = System.Windows.Media.Brushes.DarkGreen;

@@ -104,8 +104,9 @@ namespace Nexo_Import_Towarow_XLS
       this.UI_WczytajUstawienia();
       this.InicjalizujMenadzerProfili();
       // An empty warehouse list in saved settings is taken to mean settings from before the
-      // warehouse tab existed, so the user is asked to select them again.
-      if (this.uiSettings.TwStany_Magazyny?.Count == 0)
+      // warehouse tab existed, so the user is asked to select them again. A batch run asks
+      // nobody: it exports with the warehouses of its profile.
+      if (this.uiSettings.TwStany_Magazyny?.Count == 0 && string.IsNullOrEmpty(this._batchProfileName))
       {
         MessageBox.Show("Uwaga!\n\nOd wersji 1.2.0 został zmieniony mechanizm wyboru magazynów, dlatego należy je ponownie wybrać w nowej zakładce \"Magazyny\".", "Wybierz ponownie magazyny", MessageBoxButton.OK, MessageBoxImage.Exclamation);
       }

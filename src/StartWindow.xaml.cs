@@ -192,11 +192,10 @@ namespace Nexo_Import_Towarow_XLS
                 {
                     try
                     {
-                        // Both versions are compared as integers made by deleting the dots, e.g.
-                        // "1.2.10" becomes 1210 and "1.3.0" becomes 130. This ordering only holds
-                        // when both strings have parts of the same width.
-                        int w1 = int.Parse(UstawieniaGlobalne.Wersja.Replace(".", ""));
-                        int w2 = int.Parse(UstawieniaGlobalne.InfoOWersji[0].Replace(".", ""));
+                        // Both versions are compared part by part, so "1.2.10" is older than
+                        // "1.3.0".
+                        Version w1 = Version.Parse(UstawieniaGlobalne.Wersja);
+                        Version w2 = Version.Parse(UstawieniaGlobalne.InfoOWersji[0]);
                         labelWersja.ToolTip = new ToolTip();
                         // An installed version newer than the published one (w1 > w2) leaves the
                         // label unchanged, and so does any parse error.
@@ -579,7 +578,6 @@ namespace Nexo_Import_Towarow_XLS
                 Nexo_Import_Towarow_XLS.Properties.Settings.Default.nip = textBoxNip.Text;
                 Nexo_Import_Towarow_XLS.Properties.Settings.Default.klucz = textBoxKlucz.Text;
                 Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
-                Nexo_Import_Towarow_XLS.Properties.Settings.Default.Upgrade();
             }
             catch (Exception e)
             { }
@@ -634,7 +632,6 @@ namespace Nexo_Import_Towarow_XLS
                 autentykacje.Add("N");
             Nexo_Import_Towarow_XLS.Properties.Settings.Default.autentykacje = String.Join(";", autentykacje.ToArray());
             Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
-            Nexo_Import_Towarow_XLS.Properties.Settings.Default.Upgrade();
             ladujNipy();
         }
 
@@ -666,7 +663,6 @@ namespace Nexo_Import_Towarow_XLS
                     autentykacje.RemoveAt(profileListBox.SelectedIndex);
                     Nexo_Import_Towarow_XLS.Properties.Settings.Default.autentykacje = String.Join(";", autentykacje.ToArray());
                     Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
-                    Nexo_Import_Towarow_XLS.Properties.Settings.Default.Upgrade();
                     ladujNipy();
                 }
             }
@@ -707,8 +703,9 @@ namespace Nexo_Import_Towarow_XLS
                     nipLicencji = textBoxNip.Text;
 
                     Dostosowywacz2.PorzadanaWersja = WersjaPodmiotu(podmiotyComboBox.Text);
-                    // The handler is added on every run without being removed, so repeated
-                    // adaptations in one session report progress several times.
+                    // The handler is removed before it is added, so repeated adaptations in one
+                    // session report progress once.
+                    Dostosowywacz2.OnPostepPrac -= Dostosowywanie_OnPostepPrac;
                     Dostosowywacz2.OnPostepPrac += Dostosowywanie_OnPostepPrac;
 
                     DanePolaczeniaZeStartu.Ustaw(serwerTextBox.Text, podmiotyComboBox.Text, operatorzyComboBox.SelectedValue?.ToString(),
@@ -732,7 +729,6 @@ namespace Nexo_Import_Towarow_XLS
                         {
                         }
                         Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
-                        Nexo_Import_Towarow_XLS.Properties.Settings.Default.Upgrade();
                     }
                     catch
                     {
@@ -756,7 +752,6 @@ namespace Nexo_Import_Towarow_XLS
                     {
                     }
                     Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
-                    Nexo_Import_Towarow_XLS.Properties.Settings.Default.Upgrade();
                 }
                 catch
                 {
@@ -767,8 +762,8 @@ namespace Nexo_Import_Towarow_XLS
 
         /// <summary>
         /// This runs on a worker thread and reads only DanePolaczeniaZeStartu, which was filled on
-        /// the UI thread before RunWorkerAsync. Exceptions are swallowed, so Completed reports only
-        /// through the static error strings.
+        /// the UI thread before RunWorkerAsync. Completed reports only through the static error
+        /// strings, so an exception that stopped the adaptation is written to BladDostosowywania.
         /// </summary>
         private void BgDostosowywania_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -786,6 +781,9 @@ namespace Nexo_Import_Towarow_XLS
             }
             catch (Exception ex)
             {
+                // A failed log send keeps the adaptation error it was sending.
+                if (Dostosowywacz2.BladDostosowywania == "")
+                    Dostosowywacz2.BladDostosowywania = ex.Message;
             }
         }
 
@@ -805,7 +803,6 @@ namespace Nexo_Import_Towarow_XLS
                 {
                 }
                 Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
-                Nexo_Import_Towarow_XLS.Properties.Settings.Default.Upgrade();
             }
             catch
             {

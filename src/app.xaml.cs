@@ -15,6 +15,15 @@ namespace Nexo_Import_Towarow_XLS
         {
             var argumenty = e.Args.ToList();
 
+            // Ustawienia poprzedniej wersji programu są przenoszone raz, po jego aktualizacji,
+            // zanim cokolwiek je odczyta.
+            if (Nexo_Import_Towarow_XLS.Properties.Settings.Default.przeniesUstawienia)
+            {
+                Nexo_Import_Towarow_XLS.Properties.Settings.Default.Upgrade();
+                Nexo_Import_Towarow_XLS.Properties.Settings.Default.przeniesUstawienia = false;
+                Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
+            }
+
             // ponowne uruchomienie z uprawnieniami administratora
             if (argumenty.Any(x => x.ToLower() == "dostosuj"))
             {

@@ -154,5 +154,13 @@ namespace Nexo_Import_Towarow_XLS.Properties {
             get { return (string)this["dostosowano_DoWersji"]; }
             set { this["dostosowano_DoWersji"] = value; }
         }
+
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool przeniesUstawienia {
+            get { return (bool)this["przeniesUstawienia"]; }
+            set { this["przeniesUstawienia"] = value; }
+        }
     }
 }
