@@ -47,13 +47,9 @@ namespace Nexo_Import_Towarow_XLS
 			{
 				backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas pobierania towarów: " + ex.Message, ERodzajInfo.Blad));
 			}
-			int num5 = 0;
-            string str = "Ilość kartotek do eksportu: ";
-			int count = this.idsTw.Count;
-			backgroundWorker1.ReportProgress(num5, new WiadomoscLoga(str + count.ToString(), ERodzajInfo.Sukces));
-			var idsTw2 = this.idsTw;
+			backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Ilość kartotek do eksportu: " + idsTw.Count, ERodzajInfo.Sukces));
 			// With no records, no worksheet is added and no XML entries are produced.
-			if (idsTw2 != null && idsTw2.Count > 0)
+			if (idsTw != null && idsTw.Count > 0)
 			{
 				ExcelWorksheet excelWorksheet = this.excel.Workbook.Worksheets.Add("Arkusz 1");
 				excelWorksheet.Name = "Arkusz 1";
@@ -63,85 +59,85 @@ namespace Nexo_Import_Towarow_XLS
 				// The header columns are numbered in the same order as the data cells are written
 				// in the loop. Adding, removing or reordering a column here needs the same change
 				// there, or values end up under the wrong header.
-				int num6 = 1;
+				int kolumnaNaglowka = 1;
 				if (uiSettings.TwSymbol)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwSymbol_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwSymbol_Ustawienia);
 				}
 				if (uiSettings.TwNazwa)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwNazwa_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwNazwa_Ustawienia);
 				}
 				if (uiSettings.TwOpis)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwOpis_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwOpis_Ustawienia);
 				}
 				if (uiSettings.TwCharakterystyka)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwCharakterystyka_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwCharakterystyka_Ustawienia);
 				}
 				if (uiSettings.TwGrupa)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwGrupa_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwGrupa_Ustawienia);
 				}
 				if (uiSettings.TwUwagi)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwUwagi_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwUwagi_Ustawienia);
 				}
 				if (uiSettings.TwSymbolUDostawcy)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwSymbolUDostawcy_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwSymbolUDostawcy_Ustawienia);
 				}
 				if (uiSettings.TwDostawca)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwDostawca_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwDostawca_Ustawienia);
 				}
 				if (uiSettings.TwDostawcaNazwa)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwDostawcaNazwa_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwDostawcaNazwa_Ustawienia);
 				}
 				if (uiSettings.TwSymbolUProducenta)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwSymbolUProducenta_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwSymbolUProducenta_Ustawienia);
 				}
 				if (uiSettings.TwProducent)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwProducent_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwProducent_Ustawienia);
 				}
 				if (uiSettings.TwProducentNazwa)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwProducentNazwa_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwProducentNazwa_Ustawienia);
 				}
 				if (uiSettings.TwJm)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwJm_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwJm_Ustawienia);
 				}
 				if (uiSettings.TwStawkaVAT)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwStawkaVAT_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwStawkaVAT_Ustawienia);
 				}
 				if (uiSettings.TwKodKreskowy)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwKodKreskowy_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwKodKreskowy_Ustawienia);
 				}
 				if (uiSettings.TwMasa)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwMasa_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwMasa_Ustawienia);
 				}
 				if (uiSettings.TwObjetosc)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwObjetosc_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwObjetosc_Ustawienia);
 				}
 				if (uiSettings.TwCenaKartotekowa)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], null, uiSettings.TwCenaKartotekowa_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], null, uiSettings.TwCenaKartotekowa_Ustawienia);
 				}
 				if (uiSettings.TwCena1)
 				{
 					// A custom heading is used as it is. Without one, the price list name gets "
 					// netto" added.
-					string text = string.IsNullOrWhiteSpace(uiSettings.TwCena1_Ustawienia?.Naglowek) ? (NazwaCenyWgId(uiSettings.TwCena1_Id) + " netto") : uiSettings.TwCena1_Ustawienia.Naglowek;
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], text, uiSettings.TwCena1_Ustawienia);
+					string naglowekNetto = string.IsNullOrWhiteSpace(uiSettings.TwCena1_Ustawienia?.Naglowek) ? (NazwaCenyWgId(uiSettings.TwCena1_Id) + " netto") : uiSettings.TwCena1_Ustawienia.Naglowek;
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], naglowekNetto, uiSettings.TwCena1_Ustawienia);
 					// The gross column comes straight after its net column, and only when gross
 					// prices are switched on. The data loop writes the two values in the same
 					// order.
@@ -149,74 +145,74 @@ namespace Nexo_Import_Towarow_XLS
 					{
 						// With a custom heading, the gross column is that heading plus " brutto".
 						// For example, "Cena detal" gives "Cena detal brutto".
-						string text2 = string.IsNullOrWhiteSpace(uiSettings.TwCena1_Ustawienia?.Naglowek) ? (NazwaCenyWgId(uiSettings.TwCena1_Id) + " brutto") : (uiSettings.TwCena1_Ustawienia.Naglowek + " brutto");
-						ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], text2, uiSettings.TwCena1_Ustawienia);
+						string naglowekBrutto = string.IsNullOrWhiteSpace(uiSettings.TwCena1_Ustawienia?.Naglowek) ? (NazwaCenyWgId(uiSettings.TwCena1_Id) + " brutto") : (uiSettings.TwCena1_Ustawienia.Naglowek + " brutto");
+						ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], naglowekBrutto, uiSettings.TwCena1_Ustawienia);
 					}
 				}
 				if (uiSettings.TwCena2)
 				{
-					string text3 = string.IsNullOrWhiteSpace(uiSettings.TwCena2_Ustawienia?.Naglowek) ? (NazwaCenyWgId(uiSettings.TwCena2_Id) + " netto") : uiSettings.TwCena2_Ustawienia.Naglowek;
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], text3, uiSettings.TwCena2_Ustawienia);
+					string naglowekNetto = string.IsNullOrWhiteSpace(uiSettings.TwCena2_Ustawienia?.Naglowek) ? (NazwaCenyWgId(uiSettings.TwCena2_Id) + " netto") : uiSettings.TwCena2_Ustawienia.Naglowek;
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], naglowekNetto, uiSettings.TwCena2_Ustawienia);
 					if (uiSettings.TwCenyBrutto)
 					{
-						string text4 = string.IsNullOrWhiteSpace(uiSettings.TwCena2_Ustawienia?.Naglowek) ? (NazwaCenyWgId(uiSettings.TwCena2_Id) + " brutto") : (uiSettings.TwCena2_Ustawienia.Naglowek + " brutto");
-						ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], text4, uiSettings.TwCena2_Ustawienia);
+						string naglowekBrutto = string.IsNullOrWhiteSpace(uiSettings.TwCena2_Ustawienia?.Naglowek) ? (NazwaCenyWgId(uiSettings.TwCena2_Id) + " brutto") : (uiSettings.TwCena2_Ustawienia.Naglowek + " brutto");
+						ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], naglowekBrutto, uiSettings.TwCena2_Ustawienia);
 					}
 				}
 				if (uiSettings.TwPole1)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], string.IsNullOrWhiteSpace(uiSettings.TwPole1_Ustawienia?.Naglowek) ? NazwaPwWgIdx(1) : uiSettings.TwPole1_Ustawienia.Naglowek, uiSettings.TwPole1_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], string.IsNullOrWhiteSpace(uiSettings.TwPole1_Ustawienia?.Naglowek) ? NazwaPwWgIdx(1) : uiSettings.TwPole1_Ustawienia.Naglowek, uiSettings.TwPole1_Ustawienia);
 				}
 				if (uiSettings.TwPole2)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], string.IsNullOrWhiteSpace(uiSettings.TwPole2_Ustawienia?.Naglowek) ? NazwaPwWgIdx(2) : uiSettings.TwPole2_Ustawienia.Naglowek, uiSettings.TwPole2_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], string.IsNullOrWhiteSpace(uiSettings.TwPole2_Ustawienia?.Naglowek) ? NazwaPwWgIdx(2) : uiSettings.TwPole2_Ustawienia.Naglowek, uiSettings.TwPole2_Ustawienia);
 				}
 				if (uiSettings.TwPole3)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], string.IsNullOrWhiteSpace(uiSettings.TwPole3_Ustawienia?.Naglowek) ? NazwaPwWgIdx(3) : uiSettings.TwPole3_Ustawienia.Naglowek, uiSettings.TwPole3_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], string.IsNullOrWhiteSpace(uiSettings.TwPole3_Ustawienia?.Naglowek) ? NazwaPwWgIdx(3) : uiSettings.TwPole3_Ustawienia.Naglowek, uiSettings.TwPole3_Ustawienia);
 				}
 				if (uiSettings.TwPole4)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], string.IsNullOrWhiteSpace(uiSettings.TwPole4_Ustawienia?.Naglowek) ? NazwaPwWgIdx(4) : uiSettings.TwPole4_Ustawienia.Naglowek, uiSettings.TwPole4_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], string.IsNullOrWhiteSpace(uiSettings.TwPole4_Ustawienia?.Naglowek) ? NazwaPwWgIdx(4) : uiSettings.TwPole4_Ustawienia.Naglowek, uiSettings.TwPole4_Ustawienia);
 				}
 				if (uiSettings.TwPole5)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], string.IsNullOrWhiteSpace(uiSettings.TwPole5_Ustawienia?.Naglowek) ? NazwaPwWgIdx(5) : uiSettings.TwPole5_Ustawienia.Naglowek, uiSettings.TwPole5_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], string.IsNullOrWhiteSpace(uiSettings.TwPole5_Ustawienia?.Naglowek) ? NazwaPwWgIdx(5) : uiSettings.TwPole5_Ustawienia.Naglowek, uiSettings.TwPole5_Ustawienia);
 				}
 				if (uiSettings.TwPole6)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], string.IsNullOrWhiteSpace(uiSettings.TwPole6_Ustawienia?.Naglowek) ? NazwaPwWgIdx(6) : uiSettings.TwPole6_Ustawienia.Naglowek, uiSettings.TwPole6_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], string.IsNullOrWhiteSpace(uiSettings.TwPole6_Ustawienia?.Naglowek) ? NazwaPwWgIdx(6) : uiSettings.TwPole6_Ustawienia.Naglowek, uiSettings.TwPole6_Ustawienia);
 				}
 				if (uiSettings.TwPole7)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], string.IsNullOrWhiteSpace(uiSettings.TwPole7_Ustawienia?.Naglowek) ? NazwaPwWgIdx(7) : uiSettings.TwPole7_Ustawienia.Naglowek, uiSettings.TwPole7_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], string.IsNullOrWhiteSpace(uiSettings.TwPole7_Ustawienia?.Naglowek) ? NazwaPwWgIdx(7) : uiSettings.TwPole7_Ustawienia.Naglowek, uiSettings.TwPole7_Ustawienia);
 				}
 				if (uiSettings.TwPole8)
 				{
-					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, num6++], string.IsNullOrWhiteSpace(uiSettings.TwPole8_Ustawienia?.Naglowek) ? NazwaPwWgIdx(8) : uiSettings.TwPole8_Ustawienia.Naglowek, uiSettings.TwPole8_Ustawienia);
+					ZastosujStylNaglowka(excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++], string.IsNullOrWhiteSpace(uiSettings.TwPole8_Ustawienia?.Naglowek) ? NazwaPwWgIdx(8) : uiSettings.TwPole8_Ustawienia.Naglowek, uiSettings.TwPole8_Ustawienia);
 				}
 				// One stock column per selected warehouse, in the list order. The per-warehouse
 				// values below follow the same order.
-				foreach (string item in uiSettings.TwStany_Magazyny)
+				foreach (string magazyn in uiSettings.TwStany_Magazyny)
 				{
-					excelWorksheet.Cells[globalWiersz, num6++].Value = "Stan " + item;
+					excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++].Value = "Stan " + magazyn;
 				}
 				// The total stock column always follows the warehouse columns, even when no
 				// warehouse is selected.
-				excelWorksheet.Cells[globalWiersz, num6++].Value = "Stan sumaryczny";
-				// num6 is not advanced here, so the export date shares the column number of this
-				// header. The timestamp goes in the same column one row down.
-				excelWorksheet.Cells[globalWiersz, num6].Value = "Data eksportu";
+				excelWorksheet.Cells[globalWiersz, kolumnaNaglowka++].Value = "Stan sumaryczny";
+				// kolumnaNaglowka is not advanced here, so the export date shares the column number
+				// of this header. The timestamp goes in the same column one row down.
+				excelWorksheet.Cells[globalWiersz, kolumnaNaglowka].Value = "Data eksportu";
 				globalWiersz++;
 				// The timestamp sits in row 2, which is also the first data row. Data cells stop
 				// one column to the left of it.
-				excelWorksheet.Cells[globalWiersz, num6].Value = DateTime.Now.ToString();
+				excelWorksheet.Cells[globalWiersz, kolumnaNaglowka].Value = DateTime.Now.ToString();
 				Asortyment asortyment = null;
-				// flag means a sheet output (Excel or CSV, both built from the sheet) is wanted and
-				// flag2 means an XML output is wanted. Each field is written only to the outputs
-				// that are switched on.
-				bool flag = uiSettings.EksportDysk_Excel || uiSettings.EksportFTP_Excel || uiSettings.EksportDysk_Csv || uiSettings.EksportFTP_Csv;
-				bool flag2 = uiSettings.EksportDysk_Xml || uiSettings.EksportFTP_Xml;
+				// eksportArkusza means a sheet output (Excel or CSV, both built from the sheet) is
+				// wanted and eksportXml means an XML output is wanted. Each field is written only to
+				// the outputs that are switched on.
+				bool eksportArkusza = uiSettings.EksportDysk_Excel || uiSettings.EksportFTP_Excel || uiSettings.EksportDysk_Csv || uiSettings.EksportFTP_Csv;
+				bool eksportXml = uiSettings.EksportDysk_Xml || uiSettings.EksportFTP_Xml;
 				for (int i = 0; i < idsTw.Count; i++)
 				{
 					try
@@ -247,15 +243,15 @@ namespace Nexo_Import_Towarow_XLS
 								throw new Exception("Nie znaleziono asortymentu o ID:" + idsTw[i]);
 							}
 						}
-						catch (Exception ex3)
+						catch (Exception ex)
 						{
-							throw new Exception("Błąd podczas wczytywania towaru z Subiekta - " + ex3.Message);
+							throw new Exception("Błąd podczas wczytywania towaru z Subiekta - " + ex.Message);
 						}
 						// The total stock over the selected warehouses is read before any cell is
 						// written. This lets a zero-stock record be skipped without leaving
 						// partial output.
-						decimal num = WczytajStanMag(asortyment, uiSettings.TwStany_Magazyny);
-						if (num == decimal.Zero && uiSettings.NieEksportujZerowych)
+						decimal stanSumaryczny = WczytajStanMag(asortyment, uiSettings.TwStany_Magazyny);
+						if (stanSumaryczny == decimal.Zero && uiSettings.NieEksportujZerowych)
 						{
 							// The decrement cancels the increment in the finally block, so the
 							// next record reuses this row and no blank row is left. Skipped
@@ -269,44 +265,44 @@ namespace Nexo_Import_Towarow_XLS
 						kolumnaRow = 1;
 						if (uiSettings.TwSymbol)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.Symbol, uiSettings.TwSymbol_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Symbol = asortyment.Symbol;
 							}
 						}
 						if (uiSettings.TwNazwa)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.Nazwa, uiSettings.TwNazwa_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Nazwa = asortyment.Nazwa;
 							}
 						}
 						if (uiSettings.TwOpis)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.Opis, uiSettings.TwOpis_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Opis = asortyment.Opis;
 							}
 						}
 						if (uiSettings.TwCharakterystyka)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PelnaCharakterystyka, uiSettings.TwCharakterystyka_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Charakterystyka = asortyment.PelnaCharakterystyka;
 							}
@@ -319,45 +315,45 @@ namespace Nexo_Import_Towarow_XLS
 							{
 								if (asortyment.Grupa != null)
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.Grupa.Nazwa, uiSettings.TwGrupa_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.Grupa = asortyment.Grupa.Nazwa;
 									}
 								}
 								else
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										// A record without a group still writes an empty cell.
 										// This keeps the columns after it lined up with their
 										// headers.
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], "", uiSettings.TwGrupa_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.Grupa = "";
 									}
 								}
 							}
 						}
-						catch (Exception ex4)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania nazwy grupy kartoteki \"" + asortyment.Symbol + "\": " + ex4.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania nazwy grupy kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							// Moving to the next column after a failure keeps the following values
 							// under the right headers. The cell itself stays empty.
 							kolumnaRow++;
 						}
 						if (uiSettings.TwUwagi)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.Uwagi, uiSettings.TwUwagi_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Uwagi = asortyment.Uwagi;
 							}
@@ -371,31 +367,31 @@ namespace Nexo_Import_Towarow_XLS
 								// same.
 								if (asortyment.DaneAsortymentuDostawcyPodstawowego != null)
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.DaneAsortymentuDostawcyPodstawowego.Symbol, uiSettings.TwSymbolUDostawcy_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.SymbolUDostawcy = asortyment.DaneAsortymentuDostawcyPodstawowego.Symbol;
 									}
 								}
 								else
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], "", uiSettings.TwSymbolUDostawcy_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.SymbolUDostawcy = "";
 									}
 								}
 							}
 						}
-						catch (Exception ex5)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania symbolu u dostawcy kartoteki \"" + asortyment.Symbol + "\": " + ex5.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania symbolu u dostawcy kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
@@ -404,31 +400,31 @@ namespace Nexo_Import_Towarow_XLS
 							{
 								if (asortyment.DaneAsortymentuDostawcyPodstawowego != null)
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.DaneAsortymentuDostawcyPodstawowego?.Podmiot?.Sygnatura?.PelnaSygnatura, uiSettings.TwDostawca_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.Dostawca = asortyment.DaneAsortymentuDostawcyPodstawowego?.Podmiot?.Sygnatura?.PelnaSygnatura;
 									}
 								}
 								else
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], "", uiSettings.TwDostawca_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.Dostawca = "";
 									}
 								}
 							}
 						}
-						catch (Exception ex6)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania dostawcy kartoteki \"" + asortyment.Symbol + "\": " + ex6.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania dostawcy kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
@@ -437,31 +433,31 @@ namespace Nexo_Import_Towarow_XLS
 							{
 								if (asortyment.DaneAsortymentuDostawcyPodstawowego != null)
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.DaneAsortymentuDostawcyPodstawowego?.Podmiot?.NazwaSkrocona, uiSettings.TwDostawcaNazwa_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.DostawcaNazwa = asortyment.DaneAsortymentuDostawcyPodstawowego?.Podmiot?.NazwaSkrocona;
 									}
 								}
 								else
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 									    ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], "", uiSettings.TwDostawcaNazwa_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.DostawcaNazwa = "";
 									}
 								}
 							}
 						}
-						catch (Exception ex7)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania dostawcy kartoteki \"" + asortyment.Symbol + "\": " + ex7.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania dostawcy kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
@@ -470,103 +466,103 @@ namespace Nexo_Import_Towarow_XLS
 							{
 								// Producent() is called again in each of the three producer
 								// blocks. Each block handles a null result on its own.
-								DaneAsortymentuDlaPodmiotu daneAsortymentuDlaPodmiotu = asortyment.Producent();
-								if(daneAsortymentuDlaPodmiotu != null)
+								DaneAsortymentuDlaPodmiotu producent = asortyment.Producent();
+								if(producent != null)
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
-										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], daneAsortymentuDlaPodmiotu.Symbol, uiSettings.TwSymbolUProducenta_Ustawienia);
+										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], producent.Symbol, uiSettings.TwSymbolUProducenta_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
-										produkt.SymbolUProducenta = daneAsortymentuDlaPodmiotu.Symbol;
+										produkt.SymbolUProducenta = producent.Symbol;
 									}
 								}
 								else
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], "", uiSettings.TwSymbolUProducenta_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.SymbolUProducenta = "";
 									}
 								}
 							}
 						}
-						catch (Exception ex8)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania symbolu u producenta kartoteki \"" + asortyment.Symbol + "\": " + ex8.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania symbolu u producenta kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
 						{
 							if (uiSettings.TwProducent)
 							{
-								DaneAsortymentuDlaPodmiotu daneAsortymentuDlaPodmiotu2 = asortyment.Producent();
+								DaneAsortymentuDlaPodmiotu producent = asortyment.Producent();
 
-								if (daneAsortymentuDlaPodmiotu2 != null)
+								if (producent != null)
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
-										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], daneAsortymentuDlaPodmiotu2.Podmiot?.Sygnatura?.PelnaSygnatura, uiSettings.TwProducent_Ustawienia);
+										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], producent.Podmiot?.Sygnatura?.PelnaSygnatura, uiSettings.TwProducent_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
-										produkt.Producent = daneAsortymentuDlaPodmiotu2.Podmiot?.Sygnatura?.PelnaSygnatura;
+										produkt.Producent = producent.Podmiot?.Sygnatura?.PelnaSygnatura;
 									}
 								}
 								else
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], "", uiSettings.TwProducent_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.Producent = "";
 									}
 								}
 							}
 						}
-						catch (Exception ex9)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania producenta kartoteki \"" + asortyment.Symbol + "\": " + ex9.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania producenta kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
 						{
 							if (uiSettings.TwProducentNazwa)
 							{
-								DaneAsortymentuDlaPodmiotu daneAsortymentuDlaPodmiotu3 = asortyment.Producent();
-								if (daneAsortymentuDlaPodmiotu3 != null)
+								DaneAsortymentuDlaPodmiotu producent = asortyment.Producent();
+								if (producent != null)
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
-										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], daneAsortymentuDlaPodmiotu3.Podmiot?.NazwaSkrocona, uiSettings.TwProducentNazwa_Ustawienia);
+										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], producent.Podmiot?.NazwaSkrocona, uiSettings.TwProducentNazwa_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
-										produkt.ProducentNazwa = daneAsortymentuDlaPodmiotu3.Podmiot?.NazwaSkrocona;
+										produkt.ProducentNazwa = producent.Podmiot?.NazwaSkrocona;
 									}
 								}
 								else
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], "", uiSettings.TwProducentNazwa_Ustawienia);
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.ProducentNazwa = "";
 									}
 								}
 							}
 						}
-						catch (Exception ex10)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania producenta kartoteki \"" + asortyment.Symbol + "\": " + ex10.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania producenta kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
@@ -577,19 +573,19 @@ namespace Nexo_Import_Towarow_XLS
 								// the catch, which logs the error and skips the column. The value
 								// is read before its cell is taken, so the column is counted once.
 								string jm = asortyment.PodstawowaJednostkaMiaryAsortymentu.JednostkaMiary.Symbol;
-								if (flag)
+								if (eksportArkusza)
 								{
 									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], jm, uiSettings.TwJm_Ustawienia);
 								}
-								if (flag2)
+								if (eksportXml)
 								{
 									produkt.Jm = jm;
 								}
 							}
 						}
-						catch (Exception ex11)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania jednostki miary kartoteki \"" + asortyment.Symbol + "\": " + ex11.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania jednostki miary kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
@@ -597,38 +593,38 @@ namespace Nexo_Import_Towarow_XLS
 							if (uiSettings.TwStawkaVAT)
 							{
 								string stawkaVat = asortyment.StawkaVatSprzedaz.Symbol;
-								if (flag)
+								if (eksportArkusza)
 								{
 									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], stawkaVat, uiSettings.TwStawkaVAT_Ustawienia);
 								}
-								if (flag2)
+								if (eksportXml)
 								{
 									produkt.StawkaVAT = stawkaVat;
 								}
 							}
 						}
-						catch (Exception ex12)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania stawki VAT kartoteki \"" + asortyment.Symbol + "\": " + ex12.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania stawki VAT kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
 						{
 							if (uiSettings.TwKodKreskowy)
 							{
-								if (flag)
+								if (eksportArkusza)
 								{
 									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PodstawowaJednostkaMiaryAsortymentu?.PodstawowyKodKreskowy?.Kod, uiSettings.TwKodKreskowy_Ustawienia);
 								}
-								if (flag2)
+								if (eksportXml)
 								{
 									produkt.KodKreskowy = asortyment.PodstawowaJednostkaMiaryAsortymentu?.PodstawowyKodKreskowy?.Kod;
 								}
 							}
 						}
-						catch (Exception ex13)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania kodu kreskowego kartoteki \"" + asortyment.Symbol + "\": " + ex13.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania kodu kreskowego kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
@@ -636,21 +632,21 @@ namespace Nexo_Import_Towarow_XLS
 							if (uiSettings.TwMasa)
 							{
 								decimal? masa = asortyment.PodstawowaJednostkaMiaryAsortymentu.Masa;
-								if (flag)
+								if (eksportArkusza)
 								{
 									// Weight and volume go to the cell as they are, but to XML as
 									// text. A null value gives a null string in the XML.
 									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], masa, uiSettings.TwMasa_Ustawienia);
 								}
-								if (flag2)
+								if (eksportXml)
 								{
 									produkt.Masa = masa?.ToString();
 								}
 							}
 						}
-						catch (Exception ex14)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania masy kartoteki \"" + asortyment.Symbol + "\": " + ex14.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania masy kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
@@ -658,38 +654,38 @@ namespace Nexo_Import_Towarow_XLS
 							if (uiSettings.TwObjetosc)
 							{
 								decimal? objetosc = asortyment.PodstawowaJednostkaMiaryAsortymentu.Objetosc;
-								if (flag)
+								if (eksportArkusza)
 								{
 									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], objetosc, uiSettings.TwObjetosc_Ustawienia);
 								}
-								if (flag2)
+								if (eksportXml)
 								{
 									produkt.Objetosc = objetosc?.ToString();
 								}
 							}
 						}
-						catch (Exception ex15)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania objętości kartoteki \"" + asortyment.Symbol + "\": " + ex15.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania objętości kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
 						{
 							if (uiSettings.TwCenaKartotekowa)
 							{
-								if (flag)
+								if (eksportArkusza)
 								{
 									ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.CenaEwidencyjna, uiSettings.TwCenaKartotekowa_Ustawienia);
 								}
-								if (flag2)
+								if (eksportXml)
 								{
 									produkt.CenaKartotekowa = asortyment.CenaEwidencyjna.ToString();
 								}
 							}
 						}
-						catch (Exception ex16)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny ewidencyjnej kartoteki \"" + asortyment.Symbol + "\": " + ex16.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny ewidencyjnej kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow++;
 						}
 						try
@@ -707,7 +703,7 @@ namespace Nexo_Import_Towarow_XLS
 									.FirstOrDefault();
 								if (pozycjaCennika != null)
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = pozycjaCennika.CenaNetto;
 										if (uiSettings.TwCenyBrutto)
@@ -715,7 +711,7 @@ namespace Nexo_Import_Towarow_XLS
 											excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = pozycjaCennika.CenaBrutto;
 										}
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.Cena1 = pozycjaCennika.CenaNetto.ToString();
 										if (uiSettings.TwCenyBrutto)
@@ -726,7 +722,7 @@ namespace Nexo_Import_Towarow_XLS
 								}
 								else
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										// When the record is not in the chosen price list, zero is
 										// written for net and, if enabled, for gross. This keeps
@@ -737,7 +733,7 @@ namespace Nexo_Import_Towarow_XLS
 											excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = 0;
 										}
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.Cena1 = "0";
 										if (uiSettings.TwCenyBrutto)
@@ -748,42 +744,42 @@ namespace Nexo_Import_Towarow_XLS
 								}
 							}
 						}
-						catch (Exception ex17)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny 1 kartoteki \"" + asortyment.Symbol + "\": " + ex17.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny 1 kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow += uiSettings.TwCenyBrutto ? 2 : 1;
 						}
 						try
 						{
 							if (uiSettings.TwCena2)
 							{
-								PozycjaCennika pozycjaCennika2 = asortyment.PozycjeCennika.Where(delegate(PozycjaCennika x)
+								PozycjaCennika pozycjaCennika = asortyment.PozycjeCennika.Where(delegate(PozycjaCennika x)
 								{
 									 return x.Cennik.Id == uiSettings.TwCena2_Id;
 								 })
 									.FirstOrDefault();
-								if (pozycjaCennika2 != null)
+								if (pozycjaCennika != null)
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
-										excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = pozycjaCennika2.CenaNetto;
+										excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = pozycjaCennika.CenaNetto;
 										if (uiSettings.TwCenyBrutto)
 										{
-											excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = pozycjaCennika2.CenaBrutto;
+											excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = pozycjaCennika.CenaBrutto;
 										}
 									}
-									if (flag2)
+									if (eksportXml)
 									{
-										produkt.Cena2 = pozycjaCennika2.CenaNetto.ToString();
+										produkt.Cena2 = pozycjaCennika.CenaNetto.ToString();
 										if (uiSettings.TwCenyBrutto)
 										{
-											produkt.Cena2Brutto = pozycjaCennika2.CenaBrutto.ToString();
+											produkt.Cena2Brutto = pozycjaCennika.CenaBrutto.ToString();
 										}
 									}
 								}
 								else
 								{
-									if (flag)
+									if (eksportArkusza)
 									{
 										excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = 0;
 										if (uiSettings.TwCenyBrutto)
@@ -791,7 +787,7 @@ namespace Nexo_Import_Towarow_XLS
 											excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = 0;
 										}
 									}
-									if (flag2)
+									if (eksportXml)
 									{
 										produkt.Cena2 = "0";
 										if (uiSettings.TwCenyBrutto)
@@ -802,97 +798,97 @@ namespace Nexo_Import_Towarow_XLS
 								}
 							}
 						}
-						catch (Exception ex18)
+						catch (Exception ex)
 						{
-							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny 2 kartoteki \"" + asortyment.Symbol + "\": " + ex18.Message, ERodzajInfo.Blad));
+							backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd podczas odczytywania ceny 2 kartoteki \"" + asortyment.Symbol + "\": " + ex.Message, ERodzajInfo.Blad));
 							kolumnaRow += uiSettings.TwCenyBrutto ? 2 : 1;
 						}
 						if (uiSettings.TwPole1)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								// Custom fields are read without a try block. A failure here goes
 								// to the outer catch and drops the rest of the record.
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PolaWlasne.PoleWlasne1, uiSettings.TwPole1_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Pole1 = asortyment.PolaWlasne.PoleWlasne1;
 							}
 						}
 						if (uiSettings.TwPole2)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PolaWlasne.PoleWlasne2, uiSettings.TwPole2_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Pole2 = asortyment.PolaWlasne.PoleWlasne2;
 							}
 						}
 						if (uiSettings.TwPole3)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PolaWlasne.PoleWlasne3, uiSettings.TwPole3_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Pole3 = asortyment.PolaWlasne.PoleWlasne3;
 							}
 						}
 						if (uiSettings.TwPole4)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PolaWlasne.PoleWlasne4, uiSettings.TwPole4_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Pole4 = asortyment.PolaWlasne.PoleWlasne4;
 							}
 						}
 						if (uiSettings.TwPole5)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PolaWlasne.PoleWlasne5, uiSettings.TwPole5_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Pole5 = asortyment.PolaWlasne.PoleWlasne5;
 							}
 						}
 						if (uiSettings.TwPole6)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PolaWlasne.PoleWlasne6, uiSettings.TwPole6_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Pole6 = asortyment.PolaWlasne.PoleWlasne6;
 							}
 						}
 						if (uiSettings.TwPole7)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PolaWlasne.PoleWlasne7, uiSettings.TwPole7_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Pole7 = asortyment.PolaWlasne.PoleWlasne7;
 							}
 						}
 						if (uiSettings.TwPole8)
 						{
-							if (flag)
+							if (eksportArkusza)
 							{
 								ZastosujStylDanych(excelWorksheet.Cells[globalWiersz, kolumnaRow++], asortyment.PolaWlasne.PoleWlasne8, uiSettings.TwPole8_Ustawienia);
 							}
-							if (flag2)
+							if (eksportXml)
 							{
 								produkt.Pole8 = asortyment.PolaWlasne.PoleWlasne8;
 							}
@@ -900,39 +896,39 @@ namespace Nexo_Import_Towarow_XLS
 						produkt.Stany = new List<StanMag>();
 						// Stock is read once per warehouse, in the same order as the warehouse
 						// header columns.
-						foreach (string item2 in uiSettings.TwStany_Magazyny)
+						foreach (string magazyn in uiSettings.TwStany_Magazyny)
 						{
-							decimal num2 = WczytajStanMag(asortyment, item2);
-							string text5 = num2.ToString();
+							decimal iloscWMagazynie = WczytajStanMag(asortyment, magazyn);
+							string stanMagazynu = iloscWMagazynie.ToString();
 							// In info-only mode the number is replaced with "Dostepny" when stock
 							// is above zero and "Niedostepny" otherwise. A stock of 0 or below
 							// gives "Niedostepny".
 							if (uiSettings.TwStany_TylkoInfo)
 							{
-								text5 = ((num2 > 0) ? "Dostepny" : "Niedostepny");
+								stanMagazynu = ((iloscWMagazynie > 0) ? "Dostepny" : "Niedostepny");
 							}
 							produkt.Stany.Add(new StanMag
 							{
-								Magazyn = item2,
-								Ilosc = text5
+								Magazyn = magazyn,
+								Ilosc = stanMagazynu
 							});
-							if (flag)
+							if (eksportArkusza)
 							{
-								excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = text5;
+								excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = stanMagazynu;
 							}
 						}
-						// num is the total worked out at the start of the iteration, so it agrees
-						// with the zero-stock check above.
-						string stan = num.ToString();
+						// stanSumaryczny is the total worked out at the start of the iteration, so it
+						// agrees with the zero-stock check above.
+						string stan = stanSumaryczny.ToString();
 						if (uiSettings.TwStany_TylkoInfo)
 						{
-							stan = ((num > 0) ? "Dostepny" : "Niedostepny");
+							stan = ((stanSumaryczny > 0) ? "Dostepny" : "Niedostepny");
 						}
-						if (flag)
+						if (eksportArkusza)
 						{
 							excelWorksheet.Cells[globalWiersz, kolumnaRow++].Value = stan;
 						}
-						if (flag2)
+						if (eksportXml)
 						{
 							produkt.Stan = stan;
 						}
@@ -940,11 +936,11 @@ namespace Nexo_Import_Towarow_XLS
 						// that case its fields stay unset except for the stock entries.
 						plikXml.Lista.Add(produkt);
 					}
-					catch (Exception ex19)
+					catch (Exception ex)
 					{
 						// A failure here drops the rest of this record only. The loop goes on with
 						// the next ID.
-						backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd eksportu przy ID=" + idsTw[i] + ": " + ex19.Message, ERodzajInfo.Blad));
+						backgroundWorker1.ReportProgress(0, new WiadomoscLoga("Błąd eksportu przy ID=" + idsTw[i] + ": " + ex.Message, ERodzajInfo.Blad));
 					}
 					finally
 					{
@@ -953,8 +949,8 @@ namespace Nexo_Import_Towarow_XLS
 						globalWiersz++;
 						// Progress is the share of IDs handled so far. For example, 3 of 8 gives
 						// 0.375, reported as 37, because ToInt32 cuts off the fraction.
-						decimal num4 = decimal.Divide(i + 1, idsTw.Count);
-						backgroundWorker1.ReportProgress(decimal.ToInt32(num4 * 100m));
+						decimal postep = decimal.Divide(i + 1, idsTw.Count);
+						backgroundWorker1.ReportProgress(decimal.ToInt32(postep * 100m));
 						try
 						{
 							// The reference is cleared so the next iteration cannot reuse the
