@@ -77,23 +77,23 @@ namespace Nexo_Import_Towarow_XLS
       {
         // Only the first eight simple custom fields of products get a checkbox caption; further
         // fields are ignored and unused checkboxes keep their default text.
-        List<IProstePoleWlasne> list = this.sfera.PodajObiektTypu<IPolaWlasnePodstawowe>().PobierzProstePolaWlasne<Asortyment>().ToList<IProstePoleWlasne>();
-        if (list.Count > 0)
-          this.checkBoxTwPole1.Content = list[0].NazwaPola;
-        if (list.Count > 1)
-          this.checkBoxTwPole2.Content = list[1].NazwaPola;
-        if (list.Count > 2)
-          this.checkBoxTwPole3.Content = list[2].NazwaPola;
-        if (list.Count > 3)
-          this.checkBoxTwPole4.Content = list[3].NazwaPola;
-        if (list.Count > 4)
-          this.checkBoxTwPole5.Content = list[4].NazwaPola;
-        if (list.Count > 5)
-          this.checkBoxTwPole6.Content = list[5].NazwaPola;
-        if (list.Count > 6)
-          this.checkBoxTwPole7.Content = list[6].NazwaPola;
-        if (list.Count > 7)
-          this.checkBoxTwPole8.Content = list[7].NazwaPola;
+        List<IProstePoleWlasne> polaWlasne = this.sfera.PodajObiektTypu<IPolaWlasnePodstawowe>().PobierzProstePolaWlasne<Asortyment>().ToList<IProstePoleWlasne>();
+        if (polaWlasne.Count > 0)
+          this.checkBoxTwPole1.Content = polaWlasne[0].NazwaPola;
+        if (polaWlasne.Count > 1)
+          this.checkBoxTwPole2.Content = polaWlasne[1].NazwaPola;
+        if (polaWlasne.Count > 2)
+          this.checkBoxTwPole3.Content = polaWlasne[2].NazwaPola;
+        if (polaWlasne.Count > 3)
+          this.checkBoxTwPole4.Content = polaWlasne[3].NazwaPola;
+        if (polaWlasne.Count > 4)
+          this.checkBoxTwPole5.Content = polaWlasne[4].NazwaPola;
+        if (polaWlasne.Count > 5)
+          this.checkBoxTwPole6.Content = polaWlasne[5].NazwaPola;
+        if (polaWlasne.Count > 6)
+          this.checkBoxTwPole7.Content = polaWlasne[6].NazwaPola;
+        if (polaWlasne.Count > 7)
+          this.checkBoxTwPole8.Content = polaWlasne[7].NazwaPola;
       }
       catch (Exception ex)
       {
@@ -117,8 +117,8 @@ namespace Nexo_Import_Towarow_XLS
         this.LoadProfileByName(this._batchProfileName);
         // A missing action defaults to export; "eksport", "export" and an empty value are accepted
         // case-insensitively, anything else aborts the batch run.
-        string lower = (this._batchAction ?? "eksport").Trim().ToLower();
-        if (lower != "eksport" && lower != "export" && lower != "")
+        string akcja = (this._batchAction ?? "eksport").Trim().ToLower();
+        if (akcja != "eksport" && akcja != "export" && akcja != "")
           throw new Exception("Nieznana akcja wsadowa: '" + this._batchAction + "'. Obsługiwana wartość: 'eksport'.");
         RunWorkerCompletedEventHandler onBatchComplete = null;
         // The handler removes itself first, so a later export run started in the same session does
@@ -130,19 +130,18 @@ namespace Nexo_Import_Towarow_XLS
           {
             // A run counts as failed either when the worker itself threw or when the export code
             // flagged an error while still finishing normally.
-            bool flag = e_args.Error != null || this._batchWystapilBlad;
+            bool bladEksportu = e_args.Error != null || this._batchWystapilBlad;
             SmtpSettings smtp = new SmtpSettingsManager().Load();
             // Mail goes out only when SMTP is enabled and the matching option is on: error reports
             // for failed runs, summaries for successful ones.
-            if (smtp.IsEnabled && (flag && smtp.WysylajBledy || !flag && smtp.WysylajPodsumowania))
+            if (smtp.IsEnabled && (bladEksportu && smtp.WysylajBledy || !bladEksportu && smtp.WysylajPodsumowania))
             {
-              string subject = (flag ? "[BŁĄD] " : "[OK] ") + "Eksporter stanów - raport eksportu wsadowego (profil: " + this._batchProfileName + ")";
-              string body = flag ? $"Eksport wsadowy zakończony z błędami. Wyeksportowano pozycji: {this.idsTw.Count}." : $"Eksport wsadowy zakończony pomyślnie. Wyeksportowano pozycji: {this.idsTw.Count}.";
+              string subject = (bladEksportu ? "[BŁĄD] " : "[OK] ") + "Eksporter stanów - raport eksportu wsadowego (profil: " + this._batchProfileName + ")";
+              string body = bladEksportu ? $"Eksport wsadowy zakończony z błędami. Wyeksportowano pozycji: {this.idsTw.Count}." : $"Eksport wsadowy zakończony pomyślnie. Wyeksportowano pozycji: {this.idsTw.Count}.";
               body += $"\nProfil: {this._batchProfileName}\nData: {DateTime.Now:yyyy-MM-dd HH:mm:ss}";
               if (e_args.Error != null)
                 body = body + "\n\nUwaga: wystąpił błąd krytyczny: " + e_args.Error.Message;
-              string str = body + "\n\nSzczegóły w załączonym pliku logu.";
-              await new EmailSender().SendEmailAsync(smtp, subject, str, false, LogManager.SciezkaAktualnegoLogu);
+              await new EmailSender().SendEmailAsync(smtp, subject, body + "\n\nSzczegóły w załączonym pliku logu.", false, LogManager.SciezkaAktualnegoLogu);
               LogManager.Zaloguj("Wysłano e-mail z podsumowaniem.", false, null);
             }
           }
@@ -236,16 +235,16 @@ namespace Nexo_Import_Towarow_XLS
     {
       try
       {
-        this.checkBoxTimer.IsChecked = new bool?(this.uiSettings.UruchamiajEksportAutomatycznie);
+        this.checkBoxTimer.IsChecked = this.uiSettings.UruchamiajEksportAutomatycznie;
         this.numericUpDownAutoImport.Text = this.uiSettings.UruchamiajEksportAutomatycznie_Minuty.ToString();
-        this.checkBoxNieNadpisuj.IsChecked = new bool?(this.uiSettings.NieNadpisujPlikow);
-        this.checkBoxNieEksportujZerowych.IsChecked = new bool?(this.uiSettings.NieEksportujZerowych);
-        this.checkBoxPracujWTlePoWylaczeniu.IsChecked = new bool?(this.uiSettings.PracujWTlePoWylaczeniu);
-        this.radioButtonExpWszystkie.IsChecked = new bool?(this.uiSettings.ExpWszystkie);
-        this.radioButtonExpDoSklepu.IsChecked = new bool?(this.uiSettings.ExpDoSklepu);
-        this.radioButtonExpDoSerwisuAukcyjnego.IsChecked = new bool?(this.uiSettings.ExpDoSerwisuAukcyjnego);
-        this.radioButtonExpDoMobilnej.IsChecked = new bool?(this.uiSettings.ExpDoMobilnej);
-        this.radioButtonExpCecha.IsChecked = new bool?(this.uiSettings.ExpCecha);
+        this.checkBoxNieNadpisuj.IsChecked = this.uiSettings.NieNadpisujPlikow;
+        this.checkBoxNieEksportujZerowych.IsChecked = this.uiSettings.NieEksportujZerowych;
+        this.checkBoxPracujWTlePoWylaczeniu.IsChecked = this.uiSettings.PracujWTlePoWylaczeniu;
+        this.radioButtonExpWszystkie.IsChecked = this.uiSettings.ExpWszystkie;
+        this.radioButtonExpDoSklepu.IsChecked = this.uiSettings.ExpDoSklepu;
+        this.radioButtonExpDoSerwisuAukcyjnego.IsChecked = this.uiSettings.ExpDoSerwisuAukcyjnego;
+        this.radioButtonExpDoMobilnej.IsChecked = this.uiSettings.ExpDoMobilnej;
+        this.radioButtonExpCecha.IsChecked = this.uiSettings.ExpCecha;
         if (this.uiSettings?.ExpCechaNazwa != null)
         {
           // Feature and group names are matched case-insensitively; if the saved name is gone, the
@@ -256,7 +255,7 @@ namespace Nexo_Import_Towarow_XLS
           else
             this.comboBoxCechyTw.SelectedIndex = 0;
         }
-        this.radioButtonExpGrupa.IsChecked = new bool?(this.uiSettings.ExpGrupa);
+        this.radioButtonExpGrupa.IsChecked = this.uiSettings.ExpGrupa;
         if (this.uiSettings?.ExpGrupaNazwa != null)
         {
           GrupaAsortymentu grupaAsortymentu = this.grupy.FirstOrDefault(x => x.Nazwa.ToLower() == this.uiSettings?.ExpGrupaNazwa?.ToLower());
@@ -265,20 +264,20 @@ namespace Nexo_Import_Towarow_XLS
           else
             this.comboBoxGrupyTw.SelectedIndex = 0;
         }
-        this.checkBoxTwSymbol.IsChecked = new bool?(this.uiSettings.TwSymbol);
-        this.checkBoxTwNazwa.IsChecked = new bool?(this.uiSettings.TwNazwa);
-        this.checkBoxTwOpis.IsChecked = new bool?(this.uiSettings.TwOpis);
-        this.checkBoxTwCharakterystyka.IsChecked = new bool?(this.uiSettings.TwCharakterystyka);
-        this.checkBoxTwGrupa.IsChecked = new bool?(this.uiSettings.TwGrupa);
-        this.checkBoxTwUwagi.IsChecked = new bool?(this.uiSettings.TwUwagi);
-        this.checkBoxTwSymbolUDostawcy.IsChecked = new bool?(this.uiSettings.TwSymbolUDostawcy);
-        this.checkBoxTwSymbolUProducenta.IsChecked = new bool?(this.uiSettings.TwSymbolUProducenta);
-        this.checkBoxTwDostawcaSymbol.IsChecked = new bool?(this.uiSettings.TwDostawca);
+        this.checkBoxTwSymbol.IsChecked = this.uiSettings.TwSymbol;
+        this.checkBoxTwNazwa.IsChecked = this.uiSettings.TwNazwa;
+        this.checkBoxTwOpis.IsChecked = this.uiSettings.TwOpis;
+        this.checkBoxTwCharakterystyka.IsChecked = this.uiSettings.TwCharakterystyka;
+        this.checkBoxTwGrupa.IsChecked = this.uiSettings.TwGrupa;
+        this.checkBoxTwUwagi.IsChecked = this.uiSettings.TwUwagi;
+        this.checkBoxTwSymbolUDostawcy.IsChecked = this.uiSettings.TwSymbolUDostawcy;
+        this.checkBoxTwSymbolUProducenta.IsChecked = this.uiSettings.TwSymbolUProducenta;
+        this.checkBoxTwDostawcaSymbol.IsChecked = this.uiSettings.TwDostawca;
         this.checkBoxTwDostawcaNazwa.IsChecked = this.uiSettings?.TwDostawcaNazwa;
-        this.checkBoxTwProducentSymbol.IsChecked = new bool?(this.uiSettings.TwProducent);
+        this.checkBoxTwProducentSymbol.IsChecked = this.uiSettings.TwProducent;
         this.checkBoxTwProducentNazwa.IsChecked = this.uiSettings?.TwProducentNazwa;
-        this.checkBoxMagazynyPomniejszajORezerwacje.IsChecked = new bool?(this.uiSettings.TwStany_PomniejszajORezerwacje);
-        this.checkBoxMagazynyTylkoInfoDostepnyNiedostepny.IsChecked = new bool?(this.uiSettings.TwStany_TylkoInfo);
+        this.checkBoxMagazynyPomniejszajORezerwacje.IsChecked = this.uiSettings.TwStany_PomniejszajORezerwacje;
+        this.checkBoxMagazynyTylkoInfoDostepnyNiedostepny.IsChecked = this.uiSettings.TwStany_TylkoInfo;
         // A fresh selection list is built from all current warehouses; saved symbols not found any
         // more are silently dropped.
         this.wybraneMagazyny = this.magazyny.Select(x => new WybranyMagazyn()
@@ -297,13 +296,13 @@ namespace Nexo_Import_Towarow_XLS
         this.dgvMagazyny.ItemsSource = null;
         this.dgvMagazyny.Items.Clear();
         this.dgvMagazyny.ItemsSource = this.wybraneMagazyny;
-        this.checkBoxTwJm.IsChecked = new bool?(this.uiSettings.TwJm);
-        this.checkBoxTwStawkaVAT.IsChecked = new bool?(this.uiSettings.TwStawkaVAT);
-        this.checkBoxTwKodKreskowy.IsChecked = new bool?(this.uiSettings.TwKodKreskowy);
-        this.checkBoxTwMasa.IsChecked = new bool?(this.uiSettings.TwMasa);
-        this.checkBoxTwObjetosc.IsChecked = new bool?(this.uiSettings.TwObjetosc);
-        this.checkBoxTwCenaEwidencyjna.IsChecked = new bool?(this.uiSettings.TwCenaKartotekowa);
-        this.checkBoxTwCena1.IsChecked = new bool?(this.uiSettings.TwCena1);
+        this.checkBoxTwJm.IsChecked = this.uiSettings.TwJm;
+        this.checkBoxTwStawkaVAT.IsChecked = this.uiSettings.TwStawkaVAT;
+        this.checkBoxTwKodKreskowy.IsChecked = this.uiSettings.TwKodKreskowy;
+        this.checkBoxTwMasa.IsChecked = this.uiSettings.TwMasa;
+        this.checkBoxTwObjetosc.IsChecked = this.uiSettings.TwObjetosc;
+        this.checkBoxTwCenaEwidencyjna.IsChecked = this.uiSettings.TwCenaKartotekowa;
+        this.checkBoxTwCena1.IsChecked = this.uiSettings.TwCena1;
         // A saved price list id that no longer exists falls back to the first price list rather
         // than leaving the combo box empty.
         if (this.cenniki.Any(x => x.Id == this.uiSettings.TwCena1_Id))
@@ -311,39 +310,39 @@ namespace Nexo_Import_Towarow_XLS
         else
           this.comboBoxTwCena1.SelectedIndex = 0;
         this.comboBoxTwCena1.IsEnabled = this.uiSettings.TwCena1;
-        this.checkBoxTwCena2.IsChecked = new bool?(this.uiSettings.TwCena2);
+        this.checkBoxTwCena2.IsChecked = this.uiSettings.TwCena2;
         if (this.cenniki.Any(x => x.Id == this.uiSettings.TwCena2_Id))
           this.comboBoxTwCena2.SelectedValue = this.uiSettings.TwCena2_Id;
         else
           this.comboBoxTwCena2.SelectedIndex = 0;
         this.comboBoxTwCena2.IsEnabled = this.uiSettings.TwCena2;
         this.checkBoxTwCenyBrutto.IsChecked = this.uiSettings?.TwCenyBrutto;
-        this.checkBoxTwPole1.IsChecked = new bool?(this.uiSettings.TwPole1);
-        this.checkBoxTwPole2.IsChecked = new bool?(this.uiSettings.TwPole2);
-        this.checkBoxTwPole3.IsChecked = new bool?(this.uiSettings.TwPole3);
-        this.checkBoxTwPole4.IsChecked = new bool?(this.uiSettings.TwPole4);
-        this.checkBoxTwPole5.IsChecked = new bool?(this.uiSettings.TwPole5);
-        this.checkBoxTwPole6.IsChecked = new bool?(this.uiSettings.TwPole6);
-        this.checkBoxTwPole7.IsChecked = new bool?(this.uiSettings.TwPole7);
-        this.checkBoxTwPole8.IsChecked = new bool?(this.uiSettings.TwPole8);
-        this.checkBoxEksportujNaDysk.IsChecked = new bool?(this.uiSettings.EksportDysk);
+        this.checkBoxTwPole1.IsChecked = this.uiSettings.TwPole1;
+        this.checkBoxTwPole2.IsChecked = this.uiSettings.TwPole2;
+        this.checkBoxTwPole3.IsChecked = this.uiSettings.TwPole3;
+        this.checkBoxTwPole4.IsChecked = this.uiSettings.TwPole4;
+        this.checkBoxTwPole5.IsChecked = this.uiSettings.TwPole5;
+        this.checkBoxTwPole6.IsChecked = this.uiSettings.TwPole6;
+        this.checkBoxTwPole7.IsChecked = this.uiSettings.TwPole7;
+        this.checkBoxTwPole8.IsChecked = this.uiSettings.TwPole8;
+        this.checkBoxEksportujNaDysk.IsChecked = this.uiSettings.EksportDysk;
         this.textBoxFolderDysk.Text = this.uiSettings.EksportDysk_Folder;
         this.textBoxNazwaPlikuDysk.Text = this.uiSettings.EksportDysk_NazwaPliku;
-        this.checkBoxDyskFormatExcel.IsChecked = new bool?(this.uiSettings.EksportDysk_Excel);
-        this.checkBoxDyskFormatCsv.IsChecked = new bool?(this.uiSettings.EksportDysk_Csv);
-        this.checkBoxDyskFormatXml.IsChecked = new bool?(this.uiSettings.EksportDysk_Xml);
+        this.checkBoxDyskFormatExcel.IsChecked = this.uiSettings.EksportDysk_Excel;
+        this.checkBoxDyskFormatCsv.IsChecked = this.uiSettings.EksportDysk_Csv;
+        this.checkBoxDyskFormatXml.IsChecked = this.uiSettings.EksportDysk_Xml;
         // Enables or disables the disk and FTP controls to match the restored checkboxes, since
         // setting IsChecked here may not reach those handlers while loading.
         this.ZmienStanDysk(this.uiSettings.EksportDysk);
-        this.checkBoxEksportujNaFTP.IsChecked = new bool?(this.uiSettings.EksportFTP);
+        this.checkBoxEksportujNaFTP.IsChecked = this.uiSettings.EksportFTP;
         this.textBoxFTP_Serwer.Text = this.uiSettings.EksportFTP_Serwer;
         this.textBoxFTP_Uzytkownik.Text = this.uiSettings.EksportFTP_Uzytkownik;
         this.textBoxFTP_Haslo.Password = this.uiSettings.EksportFTP_Haslo;
         this.textBoxFTP_Plik.Text = this.uiSettings.EksportFTP_NazwaPliku;
-        this.checkBoxFTP_SSL.IsChecked = new bool?(this.uiSettings.EksportFTP_SSL);
-        this.checkBoxFtpFormatExcel.IsChecked = new bool?(this.uiSettings.EksportFTP_Excel);
-        this.checkBoxFtpFormatCsv.IsChecked = new bool?(this.uiSettings.EksportFTP_Csv);
-        this.checkBoxFtpFormatXml.IsChecked = new bool?(this.uiSettings.EksportFTP_Xml);
+        this.checkBoxFTP_SSL.IsChecked = this.uiSettings.EksportFTP_SSL;
+        this.checkBoxFtpFormatExcel.IsChecked = this.uiSettings.EksportFTP_Excel;
+        this.checkBoxFtpFormatCsv.IsChecked = this.uiSettings.EksportFTP_Csv;
+        this.checkBoxFtpFormatXml.IsChecked = this.uiSettings.EksportFTP_Xml;
         this.ZmienStanFTP(this.uiSettings.EksportFTP);
       }
       catch (Exception ex)
