@@ -200,7 +200,7 @@ namespace Nexo_Import_Towarow_XLS
         /// process even if other foreground threads are still alive, with the exit code set so far
         /// (0, or -1 after a failed batch start).
         /// </summary>
-        private void kreatorWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (checkBoxPracujWTlePoWylaczeniu.IsChecked == false)
                 WylaczFull = true;

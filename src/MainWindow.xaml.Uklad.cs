@@ -12,7 +12,7 @@ namespace Nexo_Import_Towarow_XLS
         /// <summary>
         /// This field points at the window itself; InitializeComponent assigns it to this.
         /// </summary>
-        internal MainWindow kreatorWindow;
+        internal MainWindow mainWindow;
         internal MenuItem menuKreator;
         internal MenuItem menuPokazLogi;
         internal MenuItem menuUstawieniaWysylki;
@@ -139,10 +139,10 @@ namespace Nexo_Import_Towarow_XLS
         /// </summary>
         private void InitializeComponent()
         {
-            kreatorWindow = this;
-            kreatorWindow.Name = "kreatorWindow";
-            kreatorWindow.Closing += kreatorWindow_Closing;
-            kreatorWindow.ContentRendered += kreatorWindow_ContentRendered;
+            mainWindow = this;
+            mainWindow.Name = "mainWindow";
+            mainWindow.Closing += MainWindow_Closing;
+            mainWindow.ContentRendered += MainWindow_ContentRendered;
 
             // Menu
             menuKreator = new MenuItem { Name = "menuKreator", Header = "Kreator skrótu" };

@@ -304,7 +304,7 @@ namespace Nexo_Import_Towarow_XLS
         /// Sets the full-shutdown flag before calling the closing handler directly, with null
         /// sender and args, so that handler must cope with both being null.
         /// </summary>
-        public void WylaczApke() { WylaczFull = true; kreatorWindow_Closing(null, null); }
+        public void WylaczApke() { WylaczFull = true; MainWindow_Closing(null, null); }
         public void PokazApke() { Show(); }
 
         private void dgvMagazyny_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)

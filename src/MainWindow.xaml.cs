@@ -18,7 +18,7 @@ namespace Nexo_Import_Towarow_XLS
     /// restores saved settings and, when a batch profile was given, starts an unattended export
     /// that closes the application when done.
     /// </summary>
-    private void kreatorWindow_ContentRendered(object sender, EventArgs e)
+    private void MainWindow_ContentRendered(object sender, EventArgs e)
     {
       if (this.demo)
       {
@@ -174,7 +174,7 @@ namespace Nexo_Import_Towarow_XLS
       {
         LogManager.Zaloguj("Błąd krytyczny przy starcie z profilu wsadowego '" + this._batchProfileName + "': " + ex.Message, false, null);
         // The exit flag is set before shutting down with code -1, and the process's exit code
-        // (which kreatorWindow_Closing passes to Environment.Exit) is set to -1, so a batch
+        // (which MainWindow_Closing passes to Environment.Exit) is set to -1, so a batch
         // failure reports a non-zero exit code to whatever started the program.
         this._isExiting = true;
         Environment.ExitCode = -1;
