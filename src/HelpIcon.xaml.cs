@@ -8,7 +8,7 @@ namespace Nexo_Import_Towarow_XLS
     {
         public object PopupContent
         {
-            get { return (object)GetValue(PopupContentProperty); }
+            get { return GetValue(PopupContentProperty); }
             set { SetValue(PopupContentProperty, value); }
         }
 

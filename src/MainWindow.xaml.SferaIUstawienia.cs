@@ -242,7 +242,7 @@ namespace Nexo_Import_Towarow_XLS
         private bool czyNipPoprawny(string nip)
         {
             IPodmioty _podmioty = sfera.PodajObiektTypu<IPodmioty>();
-            nip = nip.Replace(" ", "").Replace("-", "").ToString();
+            nip = nip.Replace(" ", "").Replace("-", "");
             IMojaFirma mojaFirma = _podmioty.ZnajdzMojaFirme();
             if (mojaFirma.Dane.NIP.Contains(nip) || mojaFirma.Dane.NIPUE.Contains(nip))
                 return true;

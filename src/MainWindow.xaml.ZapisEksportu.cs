@@ -564,7 +564,6 @@ namespace Nexo_Import_Towarow_XLS
         {
             // Returns -1 when no feature has this name (compared case-insensitively) or when the
             // lookup throws; callers treat any id not above 0 as not found.
-            int res = -1;
             try
             {
                 var cecha = sfera.PodajObiektTypu<ICechyAsortymentu>().Dane.Wszystkie().Where(x => x.Nazwa.ToLower() == nazwa.ToLower()).FirstOrDefault();
@@ -573,14 +572,13 @@ namespace Nexo_Import_Towarow_XLS
             }
             catch (Exception)
             {
-                return res;
+                return -1;
             }
         }
         public int PobierzIdGrupy(string nazwa)
         {
 
             // Same contract as PobierzIdCechy: -1 for an unknown group name or a failed lookup.
-            int idGrupy = -1;
             try
             {
                 var grupa = sfera.PodajObiektTypu<InsERT.Moria.Asortymenty.IGrupyAsortymentu>().Dane.Wszystkie().Where(x => x.Nazwa.ToLower() == nazwa.ToLower()).FirstOrDefault();
@@ -589,7 +587,7 @@ namespace Nexo_Import_Towarow_XLS
             }
             catch (Exception)
             {
-                return idGrupy;
+                return -1;
             }
         }
 

@@ -98,7 +98,7 @@ namespace Nexo_Import_Towarow_XLS
             {
                 // Settings are saved only when the text parses as an int; an empty box or a value
                 // too large for int is left unsaved.
-                if (int.TryParse(numericUpDownAutoImport.Text, out int val))
+                if (int.TryParse(numericUpDownAutoImport.Text, out _))
                     UI_ZapiszUstawienia();
             }
         }
@@ -418,9 +418,9 @@ namespace Nexo_Import_Towarow_XLS
             // EnsureHandle creates the native handle if it does not exist yet, so the Win32 calls
             // below always get a valid window.
             var hwnd = new WindowInteropHelper(this).EnsureHandle();
-            // 9 is SW_RESTORE, which brings the window back from minimized or hidden, and Activate
-            // alone may not do that.
-            ShowWindow(hwnd, 9);  // SW_RESTORE
+            // SW_RESTORE brings the window back from minimized or hidden, and Activate alone may
+            // not do that.
+            ShowWindow(hwnd, SW_RESTORE);
             Activate();
             // Setting Topmost on and off again raises the window above others, because Windows can
             // refuse to give focus to a background process.

@@ -215,7 +215,7 @@ namespace Nexo_Import_Towarow_XLS
                     { }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -421,7 +421,7 @@ namespace Nexo_Import_Towarow_XLS
                         con.Close();
                     con.Dispose();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 { }
             }
         }
@@ -579,7 +579,7 @@ namespace Nexo_Import_Towarow_XLS
                 Nexo_Import_Towarow_XLS.Properties.Settings.Default.klucz = textBoxKlucz.Text;
                 Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
             }
-            catch (Exception e)
+            catch (Exception)
             { }
         }
 
@@ -725,7 +725,7 @@ namespace Nexo_Import_Towarow_XLS
                             Nexo_Import_Towarow_XLS.Properties.Settings.Default.dostosowano_DoWersji = WersjaPodmiotu(podmiotyComboBox.Text);
                             labelWersjaDostosowana.Content = Nexo_Import_Towarow_XLS.Properties.Settings.Default.dostosowano_DoWersji;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                         Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
@@ -748,7 +748,7 @@ namespace Nexo_Import_Towarow_XLS
                         Nexo_Import_Towarow_XLS.Properties.Settings.Default.dostosowano_DoWersji = WersjaPodmiotu(podmiotyComboBox.Text);
                         labelWersjaDostosowana.Content = Nexo_Import_Towarow_XLS.Properties.Settings.Default.dostosowano_DoWersji;
                     }
-                    catch (Exception exx)
+                    catch (Exception)
                     {
                     }
                     Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
@@ -799,7 +799,7 @@ namespace Nexo_Import_Towarow_XLS
                     Nexo_Import_Towarow_XLS.Properties.Settings.Default.dostosowano_DoWersji = WersjaPodmiotu(podmiotyComboBox.Text);
                     labelWersjaDostosowana.Content = Nexo_Import_Towarow_XLS.Properties.Settings.Default.dostosowano_DoWersji;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
                 Nexo_Import_Towarow_XLS.Properties.Settings.Default.Save();
@@ -1060,7 +1060,7 @@ namespace Nexo_Import_Towarow_XLS
                                 {
                                      licencjaAllIn = UstawieniaGlobalne.ApiZenrilor.PobierzLicencjeAllInNexo(textBoxNip.Text, wymusPobranieZSerwera);
                                 }
-                                catch(Exception ex) { }
+                                catch (Exception) { }
                                 if (licencjaAllIn!=null && string.IsNullOrWhiteSpace(licencjaAllIn.Klucz) == false)
                                 { 
                                     // Blocked and expired together shows "Wygasła", because the
@@ -1185,7 +1185,7 @@ namespace Nexo_Import_Towarow_XLS
                     return true;
                 return false;
             }
-            catch (Exception e) { return true; }
+            catch (Exception) { return true; }
         }
 
         private decimal WyciagnijWersjeNexoZeStringa(string wersja)

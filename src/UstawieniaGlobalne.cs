@@ -127,7 +127,7 @@ namespace Nexo_Import_Towarow_XLS
                 Verb = "runas", // Ta opcja uruchamia proces jako administrator
                 UseShellExecute = true
             };
-            var result = System.Diagnostics.Process.Start(process);
+            System.Diagnostics.Process.Start(process);
         }
         /// <summary>
         /// Declared after the path fields; static field initializers run in textual order, so
