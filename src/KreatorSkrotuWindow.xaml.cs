@@ -10,7 +10,7 @@ using System.Windows.Controls;
 
 namespace Nexo_Import_Towarow_XLS
 {
-    // Okno obsługuje budowanie skrótu z dowolnymi parametrami, automatyczne szyfrowanie i generowanie wsadu .bat z dynamiczną nazwą
+    // Okno obsługuje budowanie skrótu z dowolnymi parametrami, automatyczne kodowanie haseł (Base64) i generowanie wsadu .bat z dynamiczną nazwą
     public partial class KreatorSkrotuWindow : Window
     {
         private readonly ObservableCollection<ProfilUstawien> _profileEksportu;
@@ -117,8 +117,8 @@ namespace Nexo_Import_Towarow_XLS
             UpdateCommand();
         }
 
-        // Szyfrowanie Base64 do poleceń uruchamianych za skrótu
-        private string Encrypt(string plainText)
+        // Kodowanie Base64 haseł do poleceń uruchamianych ze skrótu
+        private string ZakodujBase64(string plainText)
         {
             if (string.IsNullOrEmpty(plainText)) return string.Empty;
             try
@@ -211,7 +211,7 @@ namespace Nexo_Import_Towarow_XLS
             if (szyfrujHasla)
             {
                 sb.Append($"-enc ");
-                string haslo = Encrypt(hasloNexo);
+                string haslo = ZakodujBase64(hasloNexo);
 
                 sb.Append($"-haslo {Cytuj(haslo)} ");
             }
@@ -229,8 +229,8 @@ namespace Nexo_Import_Towarow_XLS
                 sb.Append($"-sqluser {Cytuj(sqlUser)} ");
                 if (szyfrujHasla)
                 {
-                    string sqlPassEncrypted = Encrypt(sqlPass);
-                    sb.Append($"-sqlpass {Cytuj(sqlPassEncrypted)} ");
+                    string sqlPassZakodowane = ZakodujBase64(sqlPass);
+                    sb.Append($"-sqlpass {Cytuj(sqlPassZakodowane)} ");
                 }
                 else
                 {

@@ -1201,7 +1201,7 @@ namespace Nexo_Import_Towarow_XLS
         /// Odkodowuje hasło zakodowane w Base64.
         /// UWAGA: tryb '-enc' NIE ZAPEWNIA KRYPTOGRAFICZNEGO BEZPIECZEŃSTWA.
         /// </summary>
-        private string Decrypt(string base64EncodedData)
+        private string OdkodujBase64(string base64EncodedData)
         {
             // Null or empty input gives an empty string, not an error, so a missing password stays
             // empty after -enc.
@@ -1253,7 +1253,7 @@ namespace Nexo_Import_Towarow_XLS
 
                 // -enc is a flag without a value. When set, both -haslo and -sqlpass are read as
                 // Base64 UTF-8 text.
-                bool czySaIszyfrowane = _batchArgs.ContainsKey("-enc");
+                bool czySaZakodowane = _batchArgs.ContainsKey("-enc");
 
                 // Server, database and operator login are required. A missing -haslo is allowed
                 // and passed on as null (or as an empty string after -enc).
@@ -1277,13 +1277,13 @@ namespace Nexo_Import_Towarow_XLS
                 LogManager.Zaloguj($"HandleBatchStartup: Parametry: Serwer={serwer}, Baza={baza}, Login={login}, Akcja={akcja}, Profil={profil ?? "(brak)"}");
 
 
-                // Odszyfrowanie haseł w trybie batch, jeśli podano flagę -enc
-                if (czySaIszyfrowane)
+                // Odkodowanie haseł w trybie batch, jeśli podano flagę -enc
+                if (czySaZakodowane)
                 {
                     try
                     {
-                        haslo = Decrypt(haslo);
-                        sqlPass = Decrypt(sqlPass);
+                        haslo = OdkodujBase64(haslo);
+                        sqlPass = OdkodujBase64(sqlPass);
                         LogManager.Zaloguj("HandleBatchStartup: Hasła pomyślnie zdeszyfrowane (Base64).");
                     }
                     catch (Exception decEx)
