@@ -83,19 +83,19 @@ namespace Nexo_Import_Towarow_XLS
             if (!Version.TryParse(PorzadanaWersja, out Version wersja))
                 throw new Exception("Nieznana wersja podmiotu: " + PorzadanaWersja);
 
-            SqlConnectionStringBuilder reg = new SqlConnectionStringBuilder();
-            reg.DataSource = serwer;
-            reg.IntegratedSecurity = autentykacja;
-            if (!reg.IntegratedSecurity)
+            SqlConnectionStringBuilder parametrySql = new SqlConnectionStringBuilder();
+            parametrySql.DataSource = serwer;
+            parametrySql.IntegratedSecurity = autentykacja;
+            if (!parametrySql.IntegratedSecurity)
             {
-                reg.UserID = user;
-                reg.Password = password;
+                parametrySql.UserID = user;
+                parametrySql.Password = password;
             }
-            reg.TrustServerCertificate = true;
-            reg.Encrypt = false;
+            parametrySql.TrustServerCertificate = true;
+            parametrySql.Encrypt = false;
 
             var pakiety = new List<(string Nazwa, byte[] Zawartosc)>();
-            using (SqlConnection con = new SqlConnection(reg.ConnectionString))
+            using (SqlConnection con = new SqlConnection(parametrySql.ConnectionString))
             using (SqlCommand cmd = new SqlCommand("select Name, Content from [" + baza.Replace("]", "]]") + "].[InsLauncher].[Packages] " +
                 "where VersionMajor = @major and VersionMinor = @minor and VersionBuild = @build and VersionRevision = @revision order by Name", con))
             {

@@ -346,17 +346,17 @@ namespace Nexo_Import_Towarow_XLS
         /// </summary>
         private SqlConnectionStringBuilder PobierzDanePolaczeniaSQL()
         {
-            SqlConnectionStringBuilder reg = new SqlConnectionStringBuilder();
-            reg.DataSource = serwerTextBox.Text;
-            reg.IntegratedSecurity = (bool)autentykacjaCheckBox.IsChecked;
-            if (!reg.IntegratedSecurity)
+            SqlConnectionStringBuilder parametrySql = new SqlConnectionStringBuilder();
+            parametrySql.DataSource = serwerTextBox.Text;
+            parametrySql.IntegratedSecurity = (bool)autentykacjaCheckBox.IsChecked;
+            if (!parametrySql.IntegratedSecurity)
             {
-                reg.UserID = userTextBox.Text;
-                reg.Password = hasloTextBox.Password;
+                parametrySql.UserID = userTextBox.Text;
+                parametrySql.Password = hasloTextBox.Password;
             }
-            reg.TrustServerCertificate = true;
-            reg.Encrypt = false;
-            return reg;
+            parametrySql.TrustServerCertificate = true;
+            parametrySql.Encrypt = false;
+            return parametrySql;
         }
 
         private void testButton_Click(object sender, RoutedEventArgs e)
@@ -1368,23 +1368,23 @@ namespace Nexo_Import_Towarow_XLS
                 // 3. Sprawdzenie wersji podmiotu
                 string wersjaPodmiotu = "(nie pobrano)";
 
-                SqlConnectionStringBuilder con = new SqlConnectionStringBuilder
+                SqlConnectionStringBuilder parametrySql = new SqlConnectionStringBuilder
                 {
                     DataSource = serwer,
                 };
                 if (autentykacja)
                 {
-                    con.IntegratedSecurity = true;
+                    parametrySql.IntegratedSecurity = true;
                 }
                 else
                 {
-                    con.UserID = sqlUser;
-                    con.Password = sqlPass;
+                    parametrySql.UserID = sqlUser;
+                    parametrySql.Password = sqlPass;
                 }
-                con.TrustServerCertificate = true;
-                con.Encrypt = false;
+                parametrySql.TrustServerCertificate = true;
+                parametrySql.Encrypt = false;
 
-                using (SqlConnection conn = new SqlConnection(con.ConnectionString))
+                using (SqlConnection conn = new SqlConnection(parametrySql.ConnectionString))
                 {
                     try
                     {
