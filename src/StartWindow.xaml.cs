@@ -117,7 +117,7 @@ namespace Nexo_Import_Towarow_XLS
             // instance.
             try
             {
-                // --- KROK 1: Przygotuj ścieżkę i folder danych ---
+                // Przygotuj ścieżkę i folder danych
                 string webView2FolderName = UstawieniaGlobalne.IsAdministrator()
                     ? "WebView2_Admin"
                     : "WebView2_Main";
@@ -125,13 +125,13 @@ namespace Nexo_Import_Towarow_XLS
                 string userDataPath = Path.Combine(UstawieniaGlobalne.SciezkaDoDanych, webView2FolderName);
                 Directory.CreateDirectory(userDataPath); // Utwórz folder, jeśli nie istnieje
 
-                // --- KROK 2: Ręcznie utwórz środowisko WebView2 ---
+                // Ręcznie utwórz środowisko WebView2
                 var environment = await CoreWebView2Environment.CreateAsync(
                     browserExecutableFolder: null,  // Użyje dostarczonego runtime'u
                     userDataFolder: userDataPath
                 );
 
-                // --- KROK 3: Zainicjuj kontrolkę WebView2 za pomocą utworzonego środowiska ---
+                // Zainicjuj kontrolkę WebView2 za pomocą utworzonego środowiska
                 // Dalsza konfiguracja odbywa się w WebView_CoreWebView2InitializationCompleted.
                 await webView.EnsureCoreWebView2Async(environment);
             }
