@@ -167,9 +167,9 @@ namespace Nexo_Import_Towarow_XLS
                 try
                 {
                     var host = Dns.GetHostEntry(Dns.GetHostName());
-                    var wifiAddress = host.AddressList.Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).FirstOrDefault();
-                    if (wifiAddress != null)
-                        ip = wifiAddress.ToString();
+                    var adresIPv4 = host.AddressList.Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).FirstOrDefault();
+                    if (adresIPv4 != null)
+                        ip = adresIPv4.ToString();
                 }
                 catch { }
             }

@@ -644,8 +644,7 @@ namespace Nexo_Import_Towarow_XLS
                 {
                     if (magazyny[i].Id > 0)
                     {
-                        decimal ilosc_tmp = WczytajStanMag(tw, magazyny[i].Id);
-                        magazyny_stany.Add(ilosc_tmp);
+                        magazyny_stany.Add(WczytajStanMag(tw, magazyny[i].Id));
                     }
                 }
                 return magazyny_stany.Sum();

@@ -106,8 +106,7 @@ namespace Nexo_Import_Towarow_XLS
             }
             try
             {
-                int myPid = Environment.ProcessId;
-                string args = "dostosuj " + myPid.ToString();
+                string args = "dostosuj " + Environment.ProcessId;
                 // Uruchom ponownie aplikację jako administrator
                 RunAsElevated(assemblyPath, args);
                 // Zamknij obecną instancję
